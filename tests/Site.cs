@@ -18,6 +18,7 @@ public class Site
     public string Html { get; private set; } = "";
     public Uri Address { get; private set; } = new Uri(Url + "/");
     public HttpStatusCode Status { get; private set; }
+    public string ContentType { get; private set; } = "";
 
     public Site()
     {
@@ -69,7 +70,9 @@ public class Site
                 mp.Add(new ByteArrayContent(f.Value.data), Resolve(f.Key, names), f.Value.fileName);
             content = mp;
         }
-        else content = new FormUrlEncodedContent(form);
+        else // FormUrlEncodedContent fails on Mono for values over 65519 chars (large view states)
+            content = new StringContent(string.Join("&", form.Select(p => WebUtility.UrlEncode(p.Key) + "=" + WebUtility.UrlEncode(p.Value))),
+                System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
         return Send(new HttpRequestMessage(HttpMethod.Post, uri) { Content = content });
     }
 
@@ -77,6 +80,7 @@ public class Site
     {
         var response = client.SendAsync(request).Result;
         Status = response.StatusCode;
+        ContentType = response.Content.Headers.ContentType?.MediaType ?? "";
         Address = response.RequestMessage.RequestUri;
         Html = response.Content.ReadAsStringAsync().Result;
         return Html;

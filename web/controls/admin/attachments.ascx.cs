@@ -864,7 +864,7 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                         _note.entityId = HistorySurfaceItemId;
                         _note.fieldName = sFieldRecId.ToString();
                         _note.isActive = true;
-                        _note.moduleId = iModuleId;
+                        _note.moduleId = pNums.Module.SurfaceItems.GetHashCode();
                         _note.title = "File(s) added";
                         _note.typeId = 1;
                         _note.userIdSaved = _User.recId;
@@ -892,7 +892,7 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                 _Attachment.entityId = iEntityId;
                 _Attachment.moduleId = iModuleId;
                 _Attachment.fieldName = sFilesFieldName;
-                _Attachment.typeId = pNums.AttachmentType.File.GetHashCode();
+                _Attachment.typeId = pNums.AttachmentType.Image.GetHashCode();
 
                 int userId = _User.recId;
                 if (_Attachment.recId > 0)
@@ -1048,7 +1048,7 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                         _note.entityId = HistorySurfaceItemId;
                         _note.fieldName = sFieldRecId.ToString();
                         _note.isActive = true;
-                        _note.moduleId = iModuleId;
+                        _note.moduleId = pNums.Module.SurfaceItems.GetHashCode();
                         _note.title = "File(s) added";
                         _note.typeId = 1;
                         _note.userIdSaved = _User.recId;
