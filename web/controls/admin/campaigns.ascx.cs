@@ -647,7 +647,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
 
                         if (dtRecipient.AsEnumerable()
                                 .Where(row => row.Field<string>("recipientName") == newRecipientRow["recipientName"].ToString() &&
-                                            row.Field<string>("recipientNumber") == newRecipientRow["recipientNumber"].ToString()).AsDataView().Count == 0)
+                                            row.Field<string>("recipientNumber") == newRecipientRow["recipientNumber"].ToString()).Count() == 0)
                             dtRecipient.Rows.Add(newRecipientRow);
                     }
                 }
