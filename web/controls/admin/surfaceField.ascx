@@ -1,9 +1,7 @@
 <%@ Control Language="C#" AutoEventWireup="true" CodeFile="surfaceField.ascx.cs" Inherits="controls_admin_surfaceField" %>
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
-<form runat="server">
     <asp:ValidationSummary ID="ValidationSummary1" ValidationGroup="surfaceField" runat="server" />
-    <asp:Label ID="lblResultSurfaceField" CssClass="alert alert-success d-block mb-3" runat="server" />
-    <asp:Panel ID="pnlResultSurfaceField" runat="server" Visible="False"> </asp:Panel>
+    <asp:Panel ID="pnlResultSurfaceField" runat="server" Visible="False"><asp:Label ID="lblResultSurfaceField" CssClass="alert alert-success d-block mb-3" runat="server" /></asp:Panel>
     <div class="row">
         <div class="col-md-6 ">
             <asp:Label ID="lblDisplay" runat="server" CssClass="control-label fw-bold" Text="Name" />
@@ -357,7 +355,7 @@
     <div id="rowLimitGroup" runat="server" class="row">
         <div class="col-md-6 ">
             <asp:Label ID="lblRowLimit" runat="server" CssClass="control-label fw-bold" Text="Max Rows" />
-            <input id="txtRowLimit" runat="server" class="form-control mb-2" type="number" />
+            <input id="txtRowLimit" runat="server" class="form-control mb-2" type="text" />
         </div>
     </div>
 
@@ -488,9 +486,21 @@
                      <label class="control-label fw-bold mt-1">Signature Configuration</label>
                      <hr class="mt-1 mb-2"/>
 
+                 </div>
+
+             </div>
+         </div>
+     </asp:Panel>
+
+     <asp:Panel ID="pnlDrawingConfiguration" runat="server" Visible="False">
+         <div class="row">
+             <div class="col-md-6 ">
+                 <div  class="border rounded bg-light p-3">
+                     <label class="control-label fw-bold mt-1">Drawing Configuration</label>
+                     <hr class="mt-1 mb-2"/>
                      <div class="row">
                          <div class="col-md-6 ">
-                             <asp:Label ID="lblDrawingPlaceholder" AssociatedControlID="fuDrawingPlaceholder" runat="server" CssClass="control-label fw-bold" Text="Signature Placeholder" />
+                             <asp:Label ID="lblDrawingPlaceholder" AssociatedControlID="fuDrawingPlaceholder" runat="server" CssClass="control-label fw-bold" Text="Drawing Placeholder" />
                              <asp:Image ID="imgDrawing" runat="server" />
                          </div>
                          <div class="col-md-6 mt-2">
@@ -504,18 +514,6 @@
                              <div id="divDrawingPlaceholder" runat="server" />
                          </div>
                      </div>
-                 </div>
-
-             </div>
-         </div>
-     </asp:Panel>
-
-     <asp:Panel ID="pnlDrawingConfiguration" runat="server" Visible="False">
-         <div class="row">
-             <div class="col-md-6 ">
-                 <div  class="border rounded bg-light p-3">
-                     <label class="control-label fw-bold mt-1">Drawing Configuration</label>
-                     <hr class="mt-1 mb-2"/>
                  </div>
              </div>
          </div>
@@ -722,4 +720,3 @@
              </div>
          </div>
      </div>
-</form>

@@ -2290,6 +2290,8 @@ public partial class controls_admin_surfaceField : UserControl
     {
         try
         {
+            ddSequence.Items.Clear();
+            ddGridSequence.Items.Clear();
             for (int i = 0; i < 100; i++)
             {
                 ddSequence.Items.Add(new ListItem(i.ToString(), i.ToString()));
