@@ -22,7 +22,7 @@ public class ReportTests
             Amount = Field(Main, 5, "amount" + U, "");
             Field(Main, 11, "lines" + U, "Line" + U);
             Field(Main, 6, "pick" + U, "Oth" + U);
-            Qty = Field(Child, 5, "qty" + U, "");
+            Qty = Field(Child, 4, "qty" + U, "");
             Parent = Field(Child, 5, "ParentSurfaceItemId", "Ord" + U);
             int first = Item(Main, 1, Amount, "10.5");
             Item(Main, 1, Amount, "4");

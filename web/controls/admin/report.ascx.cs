@@ -36,19 +36,19 @@ public partial class controls_admin_report : UserControl
     /// </summary>
     public string SurfaceFieldTypeIds {
         get {
-            return  pNums.FieldType.TextNoTag.GetHashCode().ToString() + "|" + 
-                    pNums.FieldType.RichText.GetHashCode().ToString() + "|" +
+            return  pNums.FieldType.Text.GetHashCode().ToString() + "|" + 
+                    pNums.FieldType.Html.GetHashCode().ToString() + "|" +
                     pNums.FieldType.Decimal.GetHashCode().ToString() + "|" +
-                    pNums.FieldType.Checkbox.GetHashCode().ToString() + "|" +
-                    pNums.FieldType.DropList.GetHashCode().ToString() + "|" +
+                    pNums.FieldType.CheckBox.GetHashCode().ToString() + "|" +
+                    pNums.FieldType.DropDown.GetHashCode().ToString() + "|" +
                     pNums.FieldType.Date.GetHashCode().ToString() + "|" +
-                    pNums.FieldType.Radio.GetHashCode().ToString() + "|" +
+                    pNums.FieldType.RadioButtonList.GetHashCode().ToString() + "|" +
                     pNums.FieldType.YesNo.GetHashCode().ToString() + "|" +
                     pNums.FieldType.EmailAddress.GetHashCode().ToString() + "|" +
-                    pNums.FieldType.LabelOnly.GetHashCode().ToString() + "|" +
+                    pNums.FieldType.Label.GetHashCode().ToString() + "|" +
                     pNums.FieldType.Range.GetHashCode().ToString() + "|" +
                     pNums.FieldType.Time.GetHashCode().ToString() + "|" +
-                    pNums.FieldType.Numeric.GetHashCode().ToString() + "|" +
+                    pNums.FieldType.Integer.GetHashCode().ToString() + "|" +
                     pNums.FieldType.Money.GetHashCode().ToString();
         }
     }
