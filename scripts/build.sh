@@ -1,5 +1,5 @@
 #!/bin/bash
-# Builds the framework and stand-ins into web/bin and the tests, and copies jQuery/Bootstrap into web/lib.
+# Builds the framework and stand-ins into web/bin and the tests, and copies jQuery/Bootstrap/Font Awesome into web/lib.
 set -e
 source "$(dirname "$0")/env.sh"
 cd "$ROOT"
@@ -8,3 +8,4 @@ npm install --no-audit --no-fund --silent
 mkdir -p web/lib/bootstrap
 cp node_modules/jquery/dist/jquery.min.js web/lib/
 cp -r node_modules/bootstrap/dist/. web/lib/bootstrap/
+mkdir -p web/lib/font-awesome && cp -r node_modules/font-awesome/css node_modules/font-awesome/fonts web/lib/font-awesome/

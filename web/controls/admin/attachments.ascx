@@ -1,5 +1,7 @@
 <%@ Control Language="C#" AutoEventWireup="true" CodeFile="attachments.ascx.cs" Inherits="controls_admin_attachments" %>
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
+<%-- The code lists files as Font Awesome 4 icons. --%>
+<link rel="stylesheet" href="/lib/font-awesome/css/font-awesome.min.css" />
 <div id="divPanelPrimary" runat="server" class="panel panel-primary">
     <div id="divPanelHeading" runat="server" class="panel-heading">
         <asp:Label ID="lblAttachmentsFor" runat="server" Text="Attachments for " /><asp:Label ID="lblEntityName" runat="server" />

@@ -1211,7 +1211,7 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                         publicPath = publicPath.Replace("/file", "");
                     }
 
-                    if (utils.verifySession("entityId") && utils.verifySession("moduleId"))
+                    if (utils.verifySession("entityId") && utils.verifySession("moduleId") && int.Parse(Session["moduleId"].ToString()) == pNums.Module.SurfaceItems.GetHashCode())
                     {
                         if (int.Parse(Session["moduleId"].ToString()) == pNums.Module.SurfaceItems.GetHashCode())
                         {

@@ -1,5 +1,12 @@
 <%@ Control Language="C#" AutoEventWireup="true" CodeFile="report.ascx.cs" Inherits="controls_admin_report" %>
+<%-- New Report posts back in full: it updates upReportFields, which is not on the page while the report form is hidden.
+     The field buttons also refresh upReport: Mono leaves a nested panel out of an async reply that refreshes only it. --%>
 <asp:UpdatePanel ID="upReport" runat="server" UpdateMode="Conditional">
+    <Triggers>
+        <asp:PostBackTrigger ControlID="btnNewReport" />
+        <asp:AsyncPostBackTrigger ControlID="btnNewField" />
+        <asp:AsyncPostBackTrigger ControlID="rptReportFields" />
+    </Triggers>
     <ContentTemplate>
         <asp:Panel ID="pnlReportBuilder" runat="server">
             <asp:Panel ID="pnlResult" runat="server" Visible="false" CssClass="alert alert-info">
