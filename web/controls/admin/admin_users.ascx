@@ -24,7 +24,7 @@
         </asp:Repeater>
     </table>
 </asp:Panel>
-<asp:ValidationSummary ID="ValidationSummary6" runat="server" CssClass="alert alert-danger" />
+<asp:ValidationSummary ID="ValidationSummary6" runat="server" CssClass="text-danger" />
 <asp:Panel ID="pnlResult" runat="server" Visible="false" CssClass="alert alert-info">
     <asp:Label ID="lblResult" runat="server" />
 </asp:Panel>
@@ -43,18 +43,18 @@
     <div class="form-group"><label>ID number</label> <input type="text" id="txtIDNumber" runat="server" class="form-control" /></div>
     <div class="form-group"><label>Birth date (dd/MM/yyyy)</label> <asp:TextBox ID="txbBirthDate" runat="server" CssClass="form-control" />
         <asp:RegularExpressionValidator ID="regEndDate" runat="server" ControlToValidate="txbBirthDate" ErrorMessage="Birth date must be dd/MM/yyyy" Display="None" ValidationExpression="\d{2}/\d{2}/\d{4}" /></div>
-    <div class="checkbox"><asp:CheckBox ID="chkTerms" runat="server" Text="Terms accepted" /></div>
-    <div class="checkbox"><asp:CheckBox ID="chkActive" runat="server" Text="Active" /></div>
-    <div class="checkbox"><asp:CheckBox ID="chkReset" runat="server" Text="Reset password and send welcome email" /></div>
-    <asp:UpdatePanel ID="upSetup" runat="server"><ContentTemplate>
-        <div class="checkbox"><asp:CheckBox ID="chkIsSetup" runat="server" Text="Setup rights" /></div>
+    <div class="form-group"><asp:CheckBox ID="chkTerms" runat="server" Text="Terms accepted" /></div>
+    <div class="form-group"><asp:CheckBox ID="chkActive" runat="server" Text="Active" /></div>
+    <div class="form-group"><asp:CheckBox ID="chkReset" runat="server" Text="Reset password and send welcome email" /></div>
+    <asp:UpdatePanel ID="upSetup" runat="server" UpdateMode="Conditional"><ContentTemplate>
+        <div class="form-group"><asp:CheckBox ID="chkIsSetup" runat="server" Text="Setup rights" /></div>
     </ContentTemplate></asp:UpdatePanel>
     <div class="form-group"><label>Physical address</label> <textarea id="txtPhysical" runat="server" class="form-control"></textarea></div>
     <div class="form-group"><label>Postal address</label> <textarea id="txtPostal" runat="server" class="form-control"></textarea></div>
     <div class="form-group"><label>Company</label> <input type="text" id="txtCompanyName" runat="server" class="form-control" /></div>
     <div class="form-group"><label>Company address</label> <textarea id="txtCompanyAddress" runat="server" class="form-control"></textarea></div>
     <div class="form-group"><label>VAT number</label> <input type="text" id="txtVATNumber" runat="server" class="form-control" /></div>
-    <asp:UpdatePanel ID="upModules" runat="server"><ContentTemplate>
+    <asp:UpdatePanel ID="upModules" runat="server" UpdateMode="Conditional"><ContentTemplate>
         <div id="divModules" runat="server" class="form-group"><label>Modules</label>
             <asp:ListBox ID="lstModules" runat="server" SelectionMode="Multiple" CssClass="form-control" Rows="8" /></div>
     </ContentTemplate></asp:UpdatePanel>

@@ -34,7 +34,7 @@
             </tbody>
         </table>
     </asp:Panel>
-    <asp:ValidationSummary ID="ValidationSummary6" runat="server" ValidationGroup="campaign" CssClass="alert alert-danger" />
+    <asp:ValidationSummary ID="ValidationSummary6" runat="server" ValidationGroup="campaign" CssClass="text-danger" />
     <asp:Panel ID="pnlResult" runat="server" Visible="false" CssClass="alert alert-info">
         <asp:Label ID="lblResult" runat="server" />
     </asp:Panel>
@@ -69,7 +69,7 @@
             <asp:RegularExpressionValidator ID="regStartDate" runat="server" ControlToValidate="txbStartDate" ValidationExpression="^\d{2}/\d{2}/\d{4}$" ErrorMessage="Please enter the date as dd/mm/yyyy." Display="Dynamic" ValidationGroup="campaign" />
             <asp:TextBox ID="txbTime" runat="server" CssClass="form-control" />
         </div>
-        <div class="checkbox"><asp:CheckBox ID="chkActive" runat="server" Text="Active" /></div>
+        <div class="form-group"><asp:CheckBox ID="chkActive" runat="server" Text="Active" /></div>
         <div id="divRecipients" runat="server" class="form-group">
             <asp:LinkButton ID="lnkRecipients" runat="server" Text="Recipients" OnClick="lnkRecipients_Click" CausesValidation="false" />
             <asp:Label ID="lblRecipientCount" runat="server" />
@@ -131,6 +131,7 @@
 
 <div class="modal fade" id="modRecipient" tabindex="-1" role="dialog">
 <div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">
+<button type="button" class="close" data-dismiss="modal">&times;</button>
 <asp:UpdatePanel ID="upRecipient" runat="server" UpdateMode="Conditional">
 <ContentTemplate>
     <h4><asp:Label ID="lblRecipientTitle" runat="server" Text="Recipients" /></h4>
@@ -183,6 +184,7 @@
 
 <div class="modal fade" id="modMessage" tabindex="-1" role="dialog">
 <div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">
+<button type="button" class="close" data-dismiss="modal">&times;</button>
 <asp:UpdatePanel ID="upLogMessage" runat="server" UpdateMode="Conditional">
 <ContentTemplate>
     <h4><asp:Label ID="lblLogTitle" runat="server" /></h4>

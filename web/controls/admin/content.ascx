@@ -25,7 +25,7 @@
 </asp:Panel>
 <asp:Panel ID="pnlContentPage" runat="server" Visible="false">
     <div class="form-group"><label>Title</label> <input type="text" id="txtTitle" runat="server" class="form-control" /></div>
-    <div class="checkbox"><asp:CheckBox ID="chkActive" runat="server" Text="Active" /></div>
+    <div class="form-group"><asp:CheckBox ID="chkActive" runat="server" Text="Active" /></div>
     <div class="form-group"><label>Sequence</label> <asp:DropDownList ID="ddSequence" runat="server" CssClass="form-control" /></div>
     <div class="form-group"><label>Template</label> <asp:DropDownList ID="ddTemplates" runat="server" CssClass="form-control" AutoPostBack="true" OnSelectedIndexChanged="ddTemplates_SelectedIndexChanged" /></div>
     <telerik:RadEditor ID="edContent" runat="server" />
