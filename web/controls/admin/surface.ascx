@@ -5,41 +5,47 @@
 <%@ Register TagPrefix="uc" TagName="surfaceGrids" Src="~/controls/admin/surfaceGrids.ascx" %>
 <%@ Register TagPrefix="uc" TagName="surfaceLookupCategories" Src="~/controls/admin/surfaceLookupCategories.ascx" %>
 <h2>Surface Apps</h2>
-<asp:UpdatePanel ID="upSurface" runat="server" UpdateMode="Conditional">
-    <Triggers>
-        <asp:PostBackTrigger ControlID="lnkExport" />
-        <asp:PostBackTrigger ControlID="lnkExportTemplate" />
-        <asp:PostBackTrigger ControlID="lnkUpload" />
-    </Triggers>
+<%-- No UpdatePanel here sits inside another: Mono leaves a nested panel out of an async reply that refreshes only it.
+     The list posts back in full, since the panels inside the hidden pnlSurfaceApp are not on the page yet. --%>
+<asp:UpdatePanel ID="upResult" runat="server">
     <ContentTemplate>
         <asp:Panel ID="pnlResult" runat="server" Visible="false" CssClass="alert alert-info">
             <asp:Label ID="lblResult" runat="server" />
         </asp:Panel>
+    </ContentTemplate>
+</asp:UpdatePanel>
+<asp:Panel ID="pnlSurfaceList" runat="server">
+    <asp:LinkButton ID="btnNewSurface" runat="server" CssClass="btn btn-primary" Text="New Surface App" OnClick="btnNewSurface_Click" />
+    <asp:LinkButton ID="btnRecreateApps" runat="server" CssClass="btn btn-default" Text="Recreate all apps" OnClick="btnRecreateApps_Click" />
+    <asp:LinkButton ID="btnRepublishApps" runat="server" CssClass="btn btn-default" Text="Re-publish all apps" OnClick="btnRepublishApps_Click" />
+    <table class="table table-striped">
+        <tr><th>Surface</th><th>Name</th><th>Active</th><th>Published</th><th></th></tr>
+        <asp:Repeater ID="rptSurfaceList" runat="server">
+            <ItemTemplate>
+                <tr>
+                    <td><%# Eval("surface") %></td>
+                    <td><%# Eval("name") %></td>
+                    <td><%# Eval("isActive") %></td>
+                    <td><%# Eval("isPublished") %></td>
+                    <td>
+                        <asp:LinkButton ID="lnkEdit" runat="server" Text="edit" OnClick="lnkEdit_Click" CommandArgument='<%# Eval("recId") %>' />
+                        <asp:LinkButton ID="lnkRemove" runat="server" Text="remove" OnClick="lnkRemove_Click" CommandArgument='<%# Eval("recId") %>' />
+                    </td>
+                </tr>
+            </ItemTemplate>
+        </asp:Repeater>
+    </table>
+</asp:Panel>
 
-        <asp:Panel ID="pnlSurfaceList" runat="server">
-            <asp:LinkButton ID="btnNewSurface" runat="server" CssClass="btn btn-primary" Text="New Surface App" OnClick="btnNewSurface_Click" />
-            <asp:LinkButton ID="btnRecreateApps" runat="server" CssClass="btn btn-default" Text="Recreate all apps" OnClick="btnRecreateApps_Click" />
-            <asp:LinkButton ID="btnRepublishApps" runat="server" CssClass="btn btn-default" Text="Re-publish all apps" OnClick="btnRepublishApps_Click" />
-            <table class="table table-striped">
-                <tr><th>Surface</th><th>Name</th><th>Active</th><th>Published</th><th></th></tr>
-                <asp:Repeater ID="rptSurfaceList" runat="server">
-                    <ItemTemplate>
-                        <tr>
-                            <td><%# Eval("surface") %></td>
-                            <td><%# Eval("name") %></td>
-                            <td><%# Eval("isActive") %></td>
-                            <td><%# Eval("isPublished") %></td>
-                            <td>
-                                <asp:LinkButton ID="lnkEdit" runat="server" Text="edit" OnClick="lnkEdit_Click" CommandArgument='<%# Eval("recId") %>' />
-                                <asp:LinkButton ID="lnkRemove" runat="server" Text="remove" OnClick="lnkRemove_Click" CommandArgument='<%# Eval("recId") %>' />
-                            </td>
-                        </tr>
-                    </ItemTemplate>
-                </asp:Repeater>
-            </table>
-        </asp:Panel>
-
-        <asp:Panel ID="pnlSurfaceApp" runat="server" Visible="false">
+<asp:Panel ID="pnlSurfaceApp" runat="server" Visible="false">
+    <asp:UpdatePanel ID="upSurface" runat="server" UpdateMode="Conditional">
+        <Triggers>
+            <asp:PostBackTrigger ControlID="lnkExport" />
+            <asp:PostBackTrigger ControlID="lnkExportTemplate" />
+            <asp:PostBackTrigger ControlID="lnkUpload" />
+            <asp:PostBackTrigger ControlID="btnCancel" />
+        </Triggers>
+        <ContentTemplate>
             <div class="form-group">
                 <label>Title</label>
                 <input id="txtSurface" runat="server" type="text" class="form-control" />
@@ -80,52 +86,52 @@
                     <asp:Label ID="lblResultExport" runat="server" />
                 </asp:Panel>
             </div>
+        </ContentTemplate>
+    </asp:UpdatePanel>
 
-            <asp:UpdatePanel ID="upSurfaceFields" runat="server" UpdateMode="Conditional">
-                <Triggers>
-                    <asp:PostBackTrigger ControlID="btnSaveSurfaceField" />
-                </Triggers>
-                <ContentTemplate>
-                    <asp:Panel ID="pnlSurfaceFields" runat="server">
-                        <asp:DropDownList ID="ddTabs" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ddTabs_SelectedIndexChanged" />
-                        <asp:DropDownList ID="ddGroups" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ddGroups_SelectedIndexChanged" />
-                        <asp:LinkButton ID="btnNewField" runat="server" Text="new field" OnClick="btnNewField_Click" />
-                        <asp:LinkButton ID="btnManagePicklists" runat="server" Text="picklists" OnClick="btnManagePicklists_Click" />
-                        <asp:LinkButton ID="btnLookCat" runat="server" Text="categories" OnClick="btnLookCat_Click" />
-                        <asp:Label ID="lblPipe" runat="server" Text=" | " />
-                        <asp:LinkButton ID="btnGrid" runat="server" Text="grid options" OnClick="btnGrid_Click" />
-                        <asp:Panel ID="pnlResultSurfaceField" runat="server" Visible="false" CssClass="alert alert-info">
-                            <asp:Label ID="lblResultSurfaceField" runat="server" />
-                        </asp:Panel>
-                        <table class="table table-condensed">
-                            <tr><th>Display</th><th>Name</th><th>Type</th><th>Sequence</th><th>Active</th><th></th></tr>
-                            <asp:Repeater ID="rptSurfaceFields" runat="server" OnItemDataBound="rptSurfaceFields_ItemDataBound">
-                                <ItemTemplate>
-                                    <tr>
-                                        <td><%# Eval("surfaceFieldDisplay") %></td>
-                                        <td><%# Eval("surfaceFieldName") %></td>
-                                        <td><asp:Label ID="lblFieldType" runat="server" Text='<%# Eval("surfaceFieldTypeId") %>' /></td>
-                                        <td><%# Eval("sequence") %></td>
-                                        <td><%# Eval("isActive") %></td>
-                                        <td>
-                                            <asp:LinkButton ID="lnkEditField" runat="server" Text="edit" OnClick="lnkEditField_Click" CommandArgument='<%# Eval("recId") %>' />
-                                            <asp:LinkButton ID="lnkRemoveField" runat="server" Text="delete" OnClick="lnkRemoveField_Click" CommandArgument='<%# Eval("recId") %>' />
-                                        </td>
-                                    </tr>
-                                </ItemTemplate>
-                            </asp:Repeater>
-                        </table>
-                    </asp:Panel>
-                    <asp:Panel ID="pnlSurfaceField" runat="server" Visible="false">
-                        <uc:surfaceField ID="surfaceField" runat="server" />
-                        <asp:Button ID="btnSaveSurfaceField" runat="server" CssClass="btn btn-primary" Text="Save Field" ValidationGroup="surfaceField" OnClick="btnSaveSurfaceField_Click" />
-                        <asp:LinkButton ID="btnCancelSurfaceField" runat="server" CssClass="btn btn-default" Text="Cancel" CausesValidation="false" OnClick="btnCancelSurfaceField_Click" />
-                    </asp:Panel>
-                </ContentTemplate>
-            </asp:UpdatePanel>
-        </asp:Panel>
-    </ContentTemplate>
-</asp:UpdatePanel>
+    <asp:UpdatePanel ID="upSurfaceFields" runat="server" UpdateMode="Conditional">
+        <Triggers>
+            <asp:PostBackTrigger ControlID="btnSaveSurfaceField" />
+        </Triggers>
+        <ContentTemplate>
+            <asp:Panel ID="pnlSurfaceFields" runat="server">
+                <asp:DropDownList ID="ddTabs" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ddTabs_SelectedIndexChanged" />
+                <asp:DropDownList ID="ddGroups" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ddGroups_SelectedIndexChanged" />
+                <asp:LinkButton ID="btnNewField" runat="server" Text="new field" OnClick="btnNewField_Click" />
+                <asp:LinkButton ID="btnManagePicklists" runat="server" Text="picklists" OnClick="btnManagePicklists_Click" />
+                <asp:LinkButton ID="btnLookCat" runat="server" Text="categories" OnClick="btnLookCat_Click" />
+                <asp:Label ID="lblPipe" runat="server" Text=" | " />
+                <asp:LinkButton ID="btnGrid" runat="server" Text="grid options" OnClick="btnGrid_Click" />
+                <asp:Panel ID="pnlResultSurfaceField" runat="server" Visible="false" CssClass="alert alert-info">
+                    <asp:Label ID="lblResultSurfaceField" runat="server" />
+                </asp:Panel>
+                <table class="table table-condensed">
+                    <tr><th>Display</th><th>Name</th><th>Type</th><th>Sequence</th><th>Active</th><th></th></tr>
+                    <asp:Repeater ID="rptSurfaceFields" runat="server" OnItemDataBound="rptSurfaceFields_ItemDataBound">
+                        <ItemTemplate>
+                            <tr>
+                                <td><%# Eval("surfaceFieldDisplay") %></td>
+                                <td><%# Eval("surfaceFieldName") %></td>
+                                <td><asp:Label ID="lblFieldType" runat="server" Text='<%# Eval("surfaceFieldTypeId") %>' /></td>
+                                <td><%# Eval("sequence") %></td>
+                                <td><%# Eval("isActive") %></td>
+                                <td>
+                                    <asp:LinkButton ID="lnkEditField" runat="server" Text="edit" OnClick="lnkEditField_Click" CommandArgument='<%# Eval("recId") %>' />
+                                    <asp:LinkButton ID="lnkRemoveField" runat="server" Text="delete" OnClick="lnkRemoveField_Click" CommandArgument='<%# Eval("recId") %>' />
+                                </td>
+                            </tr>
+                        </ItemTemplate>
+                    </asp:Repeater>
+                </table>
+            </asp:Panel>
+            <asp:Panel ID="pnlSurfaceField" runat="server" Visible="false">
+                <uc:surfaceField ID="surfaceField" runat="server" />
+                <asp:Button ID="btnSaveSurfaceField" runat="server" CssClass="btn btn-primary" Text="Save Field" ValidationGroup="surfaceField" OnClick="btnSaveSurfaceField_Click" />
+                <asp:LinkButton ID="btnCancelSurfaceField" runat="server" CssClass="btn btn-default" Text="Cancel" CausesValidation="false" OnClick="btnCancelSurfaceField_Click" />
+            </asp:Panel>
+        </ContentTemplate>
+    </asp:UpdatePanel>
+</asp:Panel>
 
 <div class="modal fade" id="modLoookups" tabindex="-1" role="dialog">
     <div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">
@@ -142,7 +148,7 @@
         <uc:surfaceLookupCategories ID="surfaceLookupCategories1" runat="server" />
     </div><div class="modal-footer">
         <asp:UpdatePanel ID="upCloseCategory" runat="server"><ContentTemplate>
-            <asp:LinkButton ID="btnCloseCategory" runat="server" CssClass="btn btn-default" Text="Close" CausesValidation="false" OnClick="btnCloseCategory_Click" />
+            <asp:LinkButton ID="btnCloseCategory" runat="server" CssClass="btn btn-default" Text="Close" CausesValidation="false" OnClientClick="$('#modLookupCategories').modal('hide');" OnClick="btnCloseCategory_Click" />
         </ContentTemplate></asp:UpdatePanel>
     </div></div></div>
 </div>
@@ -152,7 +158,7 @@
         <uc:surfaceGrids ID="surfaceGrids1" runat="server" />
     </div><div class="modal-footer">
         <asp:UpdatePanel ID="upCloseGridOptions" runat="server"><ContentTemplate>
-            <asp:LinkButton ID="btnCloseGridOptions" runat="server" CssClass="btn btn-default" Text="Close" CausesValidation="false" OnClick="btnCloseGridOptions_Click" data-dismiss="modal" />
+            <asp:LinkButton ID="btnCloseGridOptions" runat="server" CssClass="btn btn-default" Text="Close" CausesValidation="false" OnClientClick="$('#modGridOptions').modal('hide');" OnClick="btnCloseGridOptions_Click" />
         </ContentTemplate></asp:UpdatePanel>
     </div></div></div>
 </div>
@@ -170,6 +176,8 @@
             </asp:GridView>
             <asp:LinkButton ID="btnSaveLinkFilters" runat="server" CssClass="btn btn-primary" Text="Save filters" OnClick="btnSaveLinkFilters_Click" />
         </ContentTemplate></asp:UpdatePanel>
+    </div><div class="modal-footer">
+        <button type="button" class="btn btn-default" data-dismiss="modal">Close</button>
     </div></div></div>
 </div>
 
