@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 public class SignInTests
@@ -29,5 +30,17 @@ public class SignInTests
         site.Get("/Admin.aspx");
         Assert.Equal("/admin", site.Address.AbsolutePath);
         Assert.Contains("Sign in", site.Html);
+    }
+
+    [Fact]
+    public void InstallationUserWithoutSetupSeesOnlyTheirModules()
+    {
+        string email = "m" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@example.com";
+        Db.Exec("INSERT INTO pal_User (name, email, password, userType, customerCode, isActive, isSetup, modules) VALUES ('Mo', @p0, @p1, 7, 'DEMO-1', 1, 0, '2')",
+            email, new framework_library.encryption("PASSWORD_KEY_PLACEHOLDER").encryptValue("pw"));
+        var html = new Site().SignIn(email, "pw");
+        Assert.Contains("<a href=\"Admin_Content.aspx\">", html);
+        Assert.DoesNotContain("Admin_Campaigns.aspx", html);
+        Assert.DoesNotContain("Setup <span", html);
     }
 }
