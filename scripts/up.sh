@@ -31,8 +31,8 @@ fi
 if ! alive "$RUN/fastcgi.pid"; then
   rm -f "$RUN/fastcgi.pid"
   (cd "$WEB" && setsid bash -c 'echo $$ > "$0/fastcgi.pid"; exec fastcgi-mono-server4 "$@"' "$RUN" \
-    /applications=/:"$WEB"/ /socket=tcp:127.0.0.1:$FCGI_PORT /logfile="$RUN/fastcgi.log" /loglevels=Standard \
-    < /dev/null > "$RUN/fastcgi.out" 2>&1 &)
+    /applications=/:"$WEB"/ /socket=tcp:127.0.0.1:$FCGI_PORT /logfile="$RUN/fastcgi.log" /loglevels=Standard &) \
+    < /dev/null > "$RUN/fastcgi.out" 2>&1
   for i in $(seq 20); do [ -s "$RUN/fastcgi.pid" ] && break; sleep 0.2; done
 fi
 
