@@ -80,6 +80,24 @@ public class UsersTests
     }
 
     [Fact]
+    public void NewUserSetsPasswordFromWelcomeMailAndSignsIn()
+    {
+        var email = NewEmail();
+        Create(OpenUsers(), email);
+        var link = Regex.Match(MailBody(Assert.Single(Mails(email))), "href=\"([^\"]*/reset\\?code=[^\"]*)\"").Groups[1].Value;
+        var site = new Site();
+        site.Get(WebUtility.HtmlDecode(link));
+        Dictionary<string, string> Passwords(string confirm) => new Dictionary<string, string> { ["txtPassword"] = "secret", ["txtConfirm"] = confirm };
+        Assert.Contains("Please enter the same password twice", site.Click("btnSetPassword", Passwords("other")));
+        Assert.Contains("Your password was set.", site.Click("btnSetPassword", Passwords("secret")));
+        Assert.Contains("This link is not valid or was already used", site.Click("btnSetPassword", Passwords("secret")));
+        var html = new Site().SignIn(email, "secret");
+        Assert.Contains("<a href=\"Admin_Content.aspx\">", html);
+        Assert.Contains("Admin_Campaigns.aspx", html);
+        Assert.DoesNotContain("Admin_Surface.aspx", html);
+    }
+
+    [Fact]
     public void SameEmailForSameCustomerIsRefused()
     {
         var site = OpenUsers();

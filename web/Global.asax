@@ -5,5 +5,6 @@
     {
         RouteTable.Routes.MapPageRoute("admin", "admin", "~/Login.aspx");
         RouteTable.Routes.MapPageRoute("error", "error", "~/Error.aspx");
+        RouteTable.Routes.MapPageRoute("reset", "reset", "~/Reset.aspx");
     }
 </script>
