@@ -156,6 +156,17 @@ public class SurfaceTests
     }
 
     [Fact]
+    public void FieldSavedUnderTheFirstOfTwoParents()
+    {
+        var s = Open();
+        int id = NewSurface(s, "Two " + U());
+        AddField(s, 1, "One", 0);
+        AddField(s, 1, "Two", 0);
+        Assert.Contains("your surface field was created successfully.", AddField(s, 2, "Grp", FieldId(id, "One")));
+        Assert.Equal(FieldId(id, "One"), Id("SELECT parentId FROM pal_SurfaceField WHERE recId=@p0", FieldId(id, "Grp")));
+    }
+
+    [Fact]
     public void FieldChecksFiltersEditAndDelete()
     {
         var s = Open();

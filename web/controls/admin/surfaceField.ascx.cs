@@ -2054,6 +2054,7 @@ public partial class controls_admin_surfaceField : UserControl
                 ddParentFields.DataTextField = "surfaceFieldDisplay";
                 ddParentFields.DataValueField = "recId";
                 ddParentFields.DataBind();
+                ddParentFields.ClearSelection();
                 ddParentFields.Items.Insert(0, new ListItem("None", "0"));
             }
         }
