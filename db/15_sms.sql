@@ -43,3 +43,6 @@ SELECT l.recId, l.customerCode, l.transactionDate, l.qty, l.reference,
        TRIM(CONCAT(COALESCE(u.name, ''), ' ', COALESCE(u.surname, ''))) AS user
 FROM pal_SMSCreditLog l
 LEFT JOIN pal_User u ON u.recId = l.userId;
+
+-- The seeded customer's credit row (the Campaigns screen reads it).
+INSERT INTO pal_SMSCredit (customerCode, currentBalance) VALUES ('DEMO-1', 0);

@@ -21,7 +21,6 @@ public class CampaignTests
 
     static Site Open()
     {
-        Db.Exec("INSERT INTO pal_SMSCredit (customerCode) SELECT code FROM pal_Setup s WHERE NOT EXISTS (SELECT 1 FROM pal_SMSCredit c WHERE c.customerCode = s.code)");
         var s = new Site();
         s.SignIn();
         s.Get("/Admin_Campaigns.aspx");
