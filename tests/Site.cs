@@ -40,6 +40,7 @@ public class Site
     {
         var m = Tags("input").FirstOrDefault(t => Is(Attr(t, "type"), "submit", "image") && Matches(Attr(t, "name"), button));
         if (m == null) throw new Exception("No button " + button + " on " + Address);
+        if (Attr(m, "data-dismiss") != null) throw new Exception("Bootstrap keeps " + button + " from posting back (data-dismiss)");
         var f = new Dictionary<string, string>(fields ?? new Dictionary<string, string>()) { [Attr(m, "name")] = Attr(m, "value") ?? "" };
         return PostBack("", f, files);
     }

@@ -65,6 +65,17 @@ public class SmsCreditTests
     }
 
     [Fact]
+    public void CancelForgetsTheChosenCustomer()
+    {
+        var code = NewCustomer();
+        var site = OpenCredits();
+        site.PostBack(Rows.Target(site.Html, code, "lnkLoad"));
+        site.Click("btnCancel");
+        site.Click("btnSave", new Dictionary<string, string> { ["txtNumberOfCredits"] = "5" });
+        Assert.Null(Db.Scalar("SELECT recId FROM pal_SMSCreditLog WHERE customerCode=@p0", code));
+    }
+
+    [Fact]
     public void ThresholdIsStoredOnTheCustomersRows()
     {
         var code = NewCustomer();

@@ -37,7 +37,7 @@
         </div>
         <div class="modal-footer">
             <asp:Button ID="btnSave" runat="server" Text="Save" CssClass="btn btn-primary" OnClick="btnSave_Click" />
-            <asp:Button ID="btnCancel" runat="server" Text="Cancel" CssClass="btn btn-default" OnClick="btnCancel_Click" data-dismiss="modal" />
+            <asp:Button ID="btnCancel" runat="server" Text="Cancel" CssClass="btn btn-default" OnClick="btnCancel_Click" OnClientClick="$('#modLoad').modal('hide');" />
         </div>
     </ContentTemplate>
     </asp:UpdatePanel>
