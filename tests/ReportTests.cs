@@ -45,11 +45,11 @@ public class ReportTests
             return item;
         }
 
-        // A report on Orders with an amount column (Sum) and a linked qty column.
-        public string Report()
+        // A report on Orders with an amount column (Sum) and a linked qty column; aggregates allowed or not.
+        public string Report(bool aggregates = true)
         {
             string display = "Sales " + U;
-            int report = Id("INSERT INTO pal_Report (name, display, isActive) VALUES (@p0, @p1, 1)", "Sales" + U, display);
+            int report = Id("INSERT INTO pal_Report (name, display, isActive, enableAggregation) VALUES (@p0, @p1, 1, @p2)", "Sales" + U, display, aggregates);
             Db.Exec("INSERT INTO pal_ReportField (reportId, reportFieldName, reportFieldDisplay, reportFieldTypeId, parentSurfaceId, surfaceId, surfaceFieldId, aggregationType, sequence, isActive) VALUES " +
                 "(@p0, 'amount', 'Amount', 1, @p1, @p1, @p2, 1, 1, 1), (@p0, 'qty', 'Quantity', 1, @p1, @p3, @p4, 0, 2, 1)", report, Main, Amount, Child, Qty);
             return display;
@@ -146,6 +146,16 @@ public class ReportTests
         Assert.DoesNotContain("<td>99</td>", html); // inactive item
         Assert.Contains("Sales " + d.U, Text(site.Click("btnBackToBuilder")));
         Assert.DoesNotContain("Sum: 14.5", Text(site.Html));
+    }
+
+    [Fact]
+    public void RunWithoutAllowAggregatesHasNoFooter()
+    {
+        string display = new Data().Report(false);
+        var site = Open();
+        var html = Text(site.PostBack(Rows.Target(site.Html, display, "lnkRunReport")));
+        Assert.Contains("Amount Quantity 10.5 3, 7 4", html);
+        Assert.DoesNotContain("Sum:", html);
     }
 
     [Fact]

@@ -13,7 +13,8 @@ using framework_library;
 /// <summary>
 /// Runs a report: one column per active field (in sequence, titled with its display text), one row per
 /// active item of the report's main surface. A linked-surface field shows the values of the linked items
-/// whose ParentSurfaceItemId is the row's item. A field with an aggregation type gets it in a footer row.
+/// whose ParentSurfaceItemId is the row's item. When the report allows aggregates (enableAggregation), a field
+/// with an aggregation type gets it in a footer row.
 /// The builder re-creates this control on every postback, so it keeps no state beyond Report.
 /// </summary>
 public partial class controls_module_report : System.Web.UI.UserControl, IControlBase
@@ -95,7 +96,7 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                 }
                 footer.Cells.Add(new TableCell() { Text = HttpUtility.HtmlEncode(text) });
             }
-            if (hasAggregate) { tblReport.Rows.Add(footer); }
+            if (hasAggregate && Report.enableAggregation) { tblReport.Rows.Add(footer); }
         }
         catch (Exception ex)
         {
