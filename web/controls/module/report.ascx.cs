@@ -84,6 +84,8 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                 tblReport.Rows.Add(row);
             }
 
+            if (!Report.enableAggregation) { return; }
+
             TableFooterRow footer = new TableFooterRow();
             bool hasAggregate = false;
             for (int i = 0; i < fields.Count; i++)
@@ -96,7 +98,7 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                 }
                 footer.Cells.Add(new TableCell() { Text = HttpUtility.HtmlEncode(text) });
             }
-            if (hasAggregate && Report.enableAggregation) { tblReport.Rows.Add(footer); }
+            if (hasAggregate) { tblReport.Rows.Add(footer); }
         }
         catch (Exception ex)
         {
