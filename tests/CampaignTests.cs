@@ -73,7 +73,7 @@ public class CampaignTests
         Assert.Contains("the Campaign was created successfully.", s.Html);
     }
 
-    // Opens Recipients, picks the surface and its name and number fields; with a filter value when given; Generates.
+    // Opens Recipients, picks the surface and its name and number fields; with the filter field and a value when given ("": no value); Generates.
     static void Generate(Site s, (int id, string prefix) surface, string numberField, string city = null)
     {
         s.PostBack("lnkRecipients");
@@ -83,7 +83,7 @@ public class CampaignTests
         {
             f["ddRecipientFilter"] = surface.prefix + "_City";
             s.PostBack("ddRecipientFilter", f);
-            f["lstRecipientFilterValue"] = city;
+            f["lstRecipientFilterValue"] = city != "" ? city : null; // "": none chosen, so nothing is posted
         }
         s.Click("btnGenerate", f);
     }
@@ -150,6 +150,12 @@ public class CampaignTests
         s.Click("btnDraft", F("txtTitle", title + "e"));
         Assert.Contains("your changes were updated successfully.", s.Html);
         Assert.NotNull(Db.Scalar("SELECT recId FROM pal_Campaign WHERE campaignTitle = @p0 AND campaignBody LIKE '%Your news here.%'", title + "e"));
+
+        // a time that can't be read: the error page, and nothing half-filled is stored
+        s = Open();
+        s.PostBack("btnNewCampaign");
+        s.Click("btnDraft", F("txtTitle", title + "t", "txbTime", "ten"));
+        Assert.Null(Db.Scalar("SELECT recId FROM pal_Campaign WHERE campaignTitle = @p0", title + "t"));
     }
 
     [Fact]
@@ -200,8 +206,8 @@ public class CampaignTests
         int id = CampaignId(title);
         Assert.Equal("Ann", Db.Scalar("SELECT GROUP_CONCAT(recipientName) FROM pal_CampaignRecipient WHERE campaignId = @p0 AND isIncluded = 1", id));
 
-        // regenerate without filter: the included row stays included, the others join unticked, none twice
-        Generate(s, surface, "Email");
+        // regenerate with the filter field but no value chosen (no filter): the included row stays included, the others join unticked, none twice
+        Generate(s, surface, "Email", "");
         Assert.Equal(3, Rows(s.Html));
         Assert.Contains("Recipient Count: 1", s.Html);
         Assert.Single(Regex.Matches(s.Html, "ann@example.com").Cast<Match>());
@@ -214,6 +220,12 @@ public class CampaignTests
         s.PostBack(RowTarget(s.Html, title, "lnkClone"));
         Assert.Contains("the Campaign was created successfully.", s.Html);
         Assert.Equal("1|3", Db.Scalar("SELECT CONCAT(c.isDraft, '|', COUNT(r.recId)) FROM pal_Campaign c JOIN pal_CampaignRecipient r ON r.campaignId = c.recId AND r.isIncluded = 1 WHERE c.campaignTitle = @p0 GROUP BY c.recId", title + " (Cloned)"));
+
+        // a second clone has a title that exists: refused, and no recipients are stored without a campaign
+        s.Click("btnCancel");
+        s.PostBack(RowTarget(s.Html, "<td>" + title + "</td>", "lnkClone"));
+        Assert.Contains("A campaign with this title already exists on the system", s.Html);
+        Assert.Null(Db.Scalar("SELECT recId FROM pal_CampaignRecipient WHERE campaignId = 0"));
     }
 
     [Fact]
@@ -263,6 +275,13 @@ public class CampaignTests
         Assert.Contains("your message has been queued", s.Html);
         Assert.Equal("Ad Hoc|Once Off|0|0", Db.Scalar("SELECT CONCAT(t.campaignType, '|', i.`interval`, '|', c.isDraft, '|', c.isRecurring) FROM pal_Campaign c " +
             "JOIN pal_CampaignType t ON t.recId = c.campaignType JOIN pal_CampaignInterval i ON i.recId = c.`interval` WHERE c.campaignTitle = @p0", title));
+
+        // a new campaign afterwards is scheduled again, not a once-off
+        s.Click("btnCancel");
+        s.PostBack("btnNewCampaign");
+        Assert.Contains("txbStartDate", s.Html);
+        Assert.DoesNotContain(">Ad Hoc<", s.Html);
+        Assert.All(Regex.Matches(s.Html, "<select[^>]*\\$dd(CampaignType|Interval)\"[^>]*>").Cast<Match>(), m => Assert.DoesNotContain("aspNetDisabled", m.Value));
     }
 
     [Fact]

@@ -320,6 +320,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
             }
             else
             {
+                divDateTime.Visible = true;
                 if (ddCampaignType.Items.FindByText("Ad Hoc") != null)
                     ddCampaignType.Items.Remove(ddCampaignType.Items.FindByText("Ad Hoc"));
                 if (ddCampaignType.Items.FindByValue(_Campaign.campaignType.ToString()) != null)
@@ -418,8 +419,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
             ddCampaignType.DataValueField = "recId";
             ddCampaignType.DataBind();
 
-            if (col_types.Rows.Count == 1)
-                ddCampaignType.Enabled = false;
+            ddCampaignType.Enabled = col_types.Rows.Count != 1;
         }
         catch (Exception ex)
         {
@@ -438,8 +438,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
             ddInterval.DataValueField = "recId";
             ddInterval.DataBind();
 
-            if (col_intervals.Rows.Count == 1)
-                ddInterval.Enabled = false;
+            ddInterval.Enabled = col_intervals.Rows.Count != 1;
 
             if (IsOnceOffMessage)
             {
@@ -603,7 +602,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
                             filterValue = filterValue + QuoteFilterValue(item.Text.ToString());
 
                 // filter
-                if (filterField != "0")
+                if (filterField != "0" && filterValue != string.Empty)
                     filter = filterField + " IN (" + filterValue + ")";
             }
 
@@ -728,6 +727,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
+            returnOut = false;
             exception.HandleException("Campaigns:", MethodBase.GetCurrentMethod().Name, ex, Session["campaign"], true);
             Response.Redirect("/error", false);
         }
@@ -1109,13 +1109,14 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
 
                     saveDraft(true);
 
-                    // clone the recipients
+                    // clone the recipients, when the clone was saved
                     int campaignIdNew = Convert.ToInt32(Session["CampaignId"].ToString());
                     List<oCampaignRecipient> colRecipients = xData.GetTypedByCriteriaSpecific("recId", typeof(oCampaignRecipient), "campaignId,isIncluded", campaignId.ToString() + ",1", "", "pal_", false).Cast<oCampaignRecipient>().ToList();
                     colRecipients.ForEach(x => x.campaignId = campaignIdNew);
 
                     ArrayList col = new System.Collections.ArrayList(colRecipients);
-                    xData.SaveTypedCollection("recId", typeof(oCampaignRecipient), col, "pal_", false);
+                    if (campaignIdNew > 0)
+                        xData.SaveTypedCollection("recId", typeof(oCampaignRecipient), col, "pal_", false);
 
                     BindRecipients(campaignIdNew);
                 }
@@ -1140,6 +1141,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
 
                 campaign.isDraft = true;
                 SavePageFormValues(ref campaign);
+                if (Response.RedirectLocation != null) return; // the form could not be read: on the way to /error
 
                 if (xData.UpdateTyped("recId", campaign.recId.ToString(), typeof(oCampaign), campaign, "pal_", false))
                 {
@@ -1158,6 +1160,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
                     campaign = (oCampaign)Session["Campaign"];
 
                 SavePageFormValues(ref campaign);
+                if (Response.RedirectLocation != null) return; // the form could not be read: on the way to /error
                 
                 if (!xData.VerifyExists("recId", typeof(oCampaign), "campaignTitle", campaign.campaignTitle, "", "pal_", false))
                 {
@@ -1226,6 +1229,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
         {
             Session["CampaignId"] = 0;
             utils.disposeSession("Campaign");
+            IsOnceOffMessage = false;
             BindCampaignData();
             TogglePanels("pnlCampaignList");
         }
@@ -1252,6 +1256,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
                     campaign.isDraft = false;
 
                     SavePageFormValues(ref campaign);
+                    if (Response.RedirectLocation != null) return; // the form could not be read: on the way to /error
 
                     if (xData.UpdateTyped("recId", campaign.recId.ToString(), typeof(oCampaign), campaign, "pal_", false))
                     {
@@ -1271,6 +1276,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
                 else
                 {
                     SavePageFormValues(ref campaign);
+                    if (Response.RedirectLocation != null) return; // the form could not be read: on the way to /error
                     if (!xData.VerifyExists("recId", typeof(oCampaign), "campaignTitle", campaign.campaignTitle, "", "pal_", false) || this.IsOnceOffMessage)
                     {
                         campaign.dateSaved = DateTime.Now;
@@ -1925,7 +1931,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
 
         DataTable dt = (DataTable)Session["dtRecipient"];
 
-        dt.Select("recId = " + lblId.Text + "AND recipientName = '" + lblName.Text.Replace("'", "''") + "' AND recipientNumber = '" + lblNumber.Text.Replace("'", "''") + "'")[0]["isIncluded"] = chk.Checked;
+        dt.Select("recId = " + lblId.Text + " AND recipientName = '" + lblName.Text.Replace("'", "''") + "' AND recipientNumber = '" + lblNumber.Text.Replace("'", "''") + "'")[0]["isIncluded"] = chk.Checked;
 
         Session["dtRecipient"] = dt;
 
