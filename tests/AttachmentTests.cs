@@ -97,21 +97,28 @@ public class AttachmentTests
         Assert.Contains("later" + u, site.Html);        // another history row of the same task
         Assert.DoesNotContain("foreign" + u, site.Html);
 
-        Assert.Contains("plan" + u, Upload(site, "radDocUpload", "plan" + u + ".txt", Encoding.ASCII.GetBytes("plan")));
+        string html = Upload(site, "radDocUpload", "plan" + u + ".txt", Encoding.ASCII.GetBytes("plan"));
         Assert.Equal("task/" + task, Row("folderName", Tasks, first));
-        Assert.True(File.Exists(UploadPath("task/" + task, "plan" + u + ".txt")));
+        string file = (string)Row("fileName", Tasks, first);
+        Assert.True(File.Exists(UploadPath("task/" + task, file)));
+        Assert.Contains("/upload/task/" + task + "/" + file + "\" target=\"_blank\">", html);
+
+        site.PostBack(Rows.Target(site.Html, "plan" + u, "lnkRemove"));
+        Assert.Null(Row("recId", Tasks, first));
     }
 
     [Fact]
     public void ImageUploadWritesMainImageAndThumbnail()
     {
         int product = Id("INSERT INTO pal_Product (display) VALUES (@p0)", "Product " + U());
-        var html = Upload(Open(Product, product), "radImageUpload", "photo.png", Png(800, 600));
+        var html = Upload(Open(Product, product), "radImageUpload", "R&D.png", Png(800, 600));
 
         Assert.Equal(1, Convert.ToInt32(Row("typeId", Product, product))); // Image
         Assert.Equal("products", Row("folderName", Product, product));
         string file = (string)Row("fileName", Product, product);
         Assert.StartsWith(product + "_", file);
+        Assert.Equal(file, Db.Scalar("SELECT fileName FROM pal_Product WHERE recId=@p0", product));
+        Assert.Contains("data-title=\"R&amp;D\"", html);
         Assert.True(SizeOf(UploadPath("products/image", file)).Width <= 400);
         Assert.Equal(new Size(383, 264), SizeOf(UploadPath("products/thumb", file)));
         Assert.Contains("data-target=\"#image-preview\" data-image=\"/upload/products/image/" + file + "\"", html);
@@ -126,10 +133,18 @@ public class AttachmentTests
         int surface = Convert.ToInt32(Db.Scalar("SELECT surfaceId FROM pal_SurfaceItem WHERE recId=@p0", item));
         var html = Upload(Open(SurfaceItems, item), "radDocUpload", "spec" + u + ".docx", Encoding.ASCII.GetBytes("doc"));
 
-        string folder = "surface/" + surface + "/" + item;
+        string folder = "surface/" + surface + "/" + item, file = (string)Row("fileName", SurfaceItems, item);
         Assert.Equal(folder, Row("folderName", SurfaceItems, item));
-        Assert.Equal("doc", File.ReadAllText(UploadPath(folder, "spec" + u + ".docx")));
-        Assert.Contains("<a href=\"/upload/" + folder + "/spec" + u + ".docx\" target=\"_blank\">", html);
+        Assert.StartsWith(item + "_", file);
+        Assert.Equal("doc", File.ReadAllText(UploadPath(folder, file)));
+        Assert.Contains("<a href=\"/upload/" + folder + "/" + file + "\" target=\"_blank\">", html);
+
+        // two products' files of one name share the documents folder: each keeps its own
+        int first = Id("INSERT INTO pal_Product (display) VALUES (@p0)", "Product " + u), second = Id("INSERT INTO pal_Product (display) VALUES (@p0)", "Product 2" + u);
+        html = Upload(Open(Product, first), "radDocUpload", "R&D spec.docx", Encoding.ASCII.GetBytes("one"));
+        Assert.Contains("<td>R&amp;D spec</td>", html);
+        Upload(Open(Product, second), "radDocUpload", "R&D spec.docx", Encoding.ASCII.GetBytes("two"));
+        Assert.Equal("one", File.ReadAllText(UploadPath("documents", (string)Row("fileName", Product, first))));
     }
 
     [Fact]
@@ -142,7 +157,7 @@ public class AttachmentTests
         int id = Convert.ToInt32(Row("recId", Notes, note));
 
         site.PostBack(Rows.Target(site.Html, "minutes" + u, "lnkEdit"));
-        Assert.Contains("minutes" + u + ".pdf", site.Html);
+        Assert.Contains((string)Row("fileName", Notes, note), site.Html);
         Assert.Equal("%PDF-1.4 one", site.PostBack("lnkPrviewDocument"));
         Assert.Equal("application/pdf", site.ContentType.ToLower());
 
@@ -150,7 +165,7 @@ public class AttachmentTests
         site.PostBack(Rows.Target(site.Html, "minutes" + u, "lnkEdit"));
         site.Click("btnSave", null, new Dictionary<string, (string, byte[])> { ["radDocUpload"] = ("agenda" + u + ".pdf", Encoding.ASCII.GetBytes("two")) });
         Assert.Equal(id, Convert.ToInt32(Row("recId", Notes, note)));
-        Assert.Equal("agenda" + u + ".pdf", Row("fileName", Notes, note));
+        Assert.Equal("agenda" + u, Row("display", Notes, note));
         Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_Attachment WHERE moduleId=@p0 AND entityId=@p1", Notes, note)));
     }
 

@@ -34,7 +34,6 @@ namespace framework_business
 
         internal static string TableName(Type type, string prefix)
         {
-            if (prefix.Length > 0 && !prefix.EndsWith("_")) prefix += "_";
             return Ident(prefix + (type.Name.StartsWith("o") ? type.Name.Substring(1) : type.Name));
         }
 

@@ -19,7 +19,7 @@
                     <ItemTemplate>
                         <tr>
                             <td><div id="divAttachmentLink" runat="server"></div></td>
-                            <td><%# Eval("display") %></td>
+                            <td><%# HttpUtility.HtmlEncode(Eval("display")) %></td>
                             <td><%# Eval("dateSaved") %></td>
                             <td>
                                 <asp:LinkButton ID="lnkEdit" runat="server" CommandArgument='<%# Eval("recId") %>' OnClick="lnkEdit_Click" Text="Edit" />

@@ -574,9 +574,10 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                 }
                 else
                 {
-                    if (File.Exists(filePath.Replace("/file", "")))
+                    filePath = Server.MapPath("~/upload/" + _Attachment.folderName + "/" + _Attachment.fileName);
+                    if (File.Exists(filePath))
                     {
-                        Response.TransmitFile(filePath.Replace("/file", ""));
+                        Response.TransmitFile(filePath);
                     }
 
                 }
@@ -718,7 +719,7 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                     bool bDelete = false;
                     if (moduleId == pNums.Module.Tasks.GetHashCode())
                     {
-                        bDelete = xData.DeleteTyped("recId", _attachment.recId.ToString(), typeof(oAttachment), "pal", true);
+                        bDelete = xData.DeleteTyped("recId", _attachment.recId.ToString(), typeof(oAttachment), "pal_", true);
                     }
                     else
                     {
@@ -1124,8 +1125,8 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                         break;
                 }
 
-                _Attachment.display = e.File.FileName.Remove(e.File.FileName.LastIndexOf("."));
-                _Attachment.fileName = Path.GetFileName(e.File.FileName);
+                _Attachment.display = Path.GetFileNameWithoutExtension(e.File.FileName);
+                _Attachment.fileName = _Attachment.entityId + "_" + utils.RandomString(9, true) + Path.GetExtension(e.File.FileName);
                 string filePath = Server.MapPath("~/upload/" + _Attachment.folderName + "/");
 
                 utils.validateFolder(filePath);
@@ -1178,7 +1179,8 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
             if (lnkEdit != null && divAttachmentLink != null)
             {
                 oAttachment _Attachment = new oAttachment();
-                foreach (oAttachment attachment in xData.GetTypedByCriteriaSpecific("recId", typeof(oAttachment), "recId", lnkEdit.CommandArgument, "", "pal_", false))
+                bool isTask = utils.verifySession("moduleId") && int.Parse(Session["moduleId"].ToString()) == pNums.Module.Tasks.GetHashCode();
+                foreach (oAttachment attachment in xData.GetTypedByCriteriaSpecific("recId", typeof(oAttachment), "recId", lnkEdit.CommandArgument, "", "pal_", isTask))
                 {
                     _Attachment = attachment;
                     break;
@@ -1222,13 +1224,13 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                             }
                             else
                             {
-                                RenderItems = "<a href=\"" + publicPath + "\" target=\"_blank\"><itemtemplate><i class=\"" + GetFileIconClass(publicPath) + "\"></i></itemtemplate></a>";
+                                RenderItems = "<a href=\"" + HttpUtility.HtmlAttributeEncode(publicPath) + "\" target=\"_blank\"><itemtemplate><i class=\"" + GetFileIconClass(publicPath) + "\"></i></itemtemplate></a>";
                             }
                         }
                     }
                     else
                     {
-                        RenderItems = "<a href=\"" + publicPath + "\" target=\"_blank\"><itemtemplate><i class=\"" + GetFileIconClass(publicPath) + "\"></i></itemtemplate></a>";
+                        RenderItems = "<a href=\"" + HttpUtility.HtmlAttributeEncode(publicPath) + "\" target=\"_blank\"><itemtemplate><i class=\"" + GetFileIconClass(publicPath) + "\"></i></itemtemplate></a>";
                     }
 
                 }
@@ -1236,7 +1238,7 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                 {
                     fullPath = Server.MapPath("~/upload/" + _Attachment.folderName + "/image/" + _Attachment.fileName);
                     publicPath = _Attachment.sourcePath + "/upload/" + _Attachment.folderName + "/image/" + _Attachment.fileName;
-                    RenderItems = "<a class=\"palette-preview \" href=\"#\" data-toggle=\"modal\" data-title=\"" + _Attachment.display + "\" data-caption=\"" + thumbnailText + "\" data-target=\"#image-preview\" data-image=\"" + publicPath + "\"><itemtemplate><img style=\"max-height: 50px;\" class=\"img-thumbnail\" src=\"" + GetImage(_Attachment.sourcePath, _Attachment.folderName, _Attachment.fileName, _Attachment.typeId) + "\" /></itemtemplate></a>";
+                    RenderItems = "<a class=\"palette-preview \" href=\"#\" data-toggle=\"modal\" data-title=\"" + HttpUtility.HtmlAttributeEncode(_Attachment.display) + "\" data-caption=\"" + HttpUtility.HtmlAttributeEncode(thumbnailText) + "\" data-target=\"#image-preview\" data-image=\"" + publicPath + "\"><itemtemplate><img style=\"max-height: 50px;\" class=\"img-thumbnail\" src=\"" + GetImage(_Attachment.sourcePath, _Attachment.folderName, _Attachment.fileName, _Attachment.typeId) + "\" /></itemtemplate></a>";
 
                 }
 
