@@ -88,6 +88,11 @@ public class SurfaceTests
         Edit(s, title);
         Assert.Contains("your changes were updated successfully.", s.PostBack("btnSave", F("chkModal", "on")));
         Assert.Equal(1, Id("SELECT isModal FROM pal_Surface WHERE recId=@p0", id));
+        // a column count that is not a number: the error page, and nothing half-read is stored
+        s.PostBack("chkIsComparable", F("chkIsComparable", "on"));
+        s.PostBack("btnSave", F("txtColumnCount", "two"));
+        Assert.Equal(0, Id("SELECT isComparable FROM pal_Surface WHERE recId=@p0", id));
+        Edit(s, title);
         s.PostBack("btnCancel");
         Assert.Contains("the selected Surface was deactivated successfully.", s.PostBack(Rows.Target(s.Html, title, "lnkRemove")));
         Assert.Equal(0, Id("SELECT isActive FROM pal_Surface WHERE recId=@p0", id));
@@ -108,6 +113,14 @@ public class SurfaceTests
         Assert.Equal(other, Id("SELECT linkedSurfaceId FROM pal_SurfaceLink WHERE surfaceId=@p0", id));
         Edit(s, title);
         Assert.Matches("<option selected=\"selected\" value=\"" + other + "\"", s.Html);
+        // unticked and ticked again: the stored link stays selected, and the surface is not offered to itself
+        s.PostBack("chkIsLinkedSurface", F("chkIsLinkedSurface", null));
+        s.PostBack("chkIsLinkedSurface", F("chkIsLinkedSurface", "on"));
+        var list = Regex.Match(s.Html, "<select[^>]*lstLinkedSurfaces[\\s\\S]*?</select>").Value;
+        Assert.Matches("<option selected=\"selected\" value=\"" + other + "\"", list);
+        Assert.DoesNotContain("value=\"" + id + "\"", list);
+        s.PostBack("btnSave");
+        Assert.Equal(other, Id("SELECT linkedSurfaceId FROM pal_SurfaceLink WHERE surfaceId=@p0", id));
 
         s.PostBack("lnkLinkFilter");
         s.PostBack("ddlLinkedFilterField", F("ddlLinkedFilterField", field.ToString()));
@@ -126,7 +139,7 @@ public class SurfaceTests
         int group = Layout(s, id), cat = Category("A");
         Assert.Equal("Main_Info", Db.Scalar("SELECT surfaceFieldName FROM pal_SurfaceField WHERE recId=@p0", group));
         const string ok = "your surface field was created successfully.";
-        Assert.Contains(ok, AddField(s, 3, "First Name", group));
+        Assert.Contains(ok, AddField(s, 3, "First Name", group, F("ddActionTypes", "4"))); // Secure
         Assert.Contains(ok, AddField(s, 4, "Age", group));
         Assert.Contains(ok, AddField(s, 6, "Colour", group, F("ddLookupCategory", cat.ToString())));
         Assert.Contains(ok, AddField(s, 7, "Born", group));
@@ -145,7 +158,7 @@ public class SurfaceTests
         Assert.Contains(ok, AddField(s, 16, "Step", 0));
         Assert.Contains(ok, AddField(s, 3, "Name", FieldId(id, "Step")));
 
-        Assert.Equal("Main_Info_FirstName", Db.Scalar("SELECT surfaceFieldName FROM pal_SurfaceField WHERE recId=@p0", FieldId(id, "First Name")));
+        Assert.Equal("Main_Info_FirstName|1", Db.Scalar("SELECT CONCAT(surfaceFieldName, '|', isControlled) FROM pal_SurfaceField WHERE recId=@p0", FieldId(id, "First Name")));
         Assert.Equal("Step_Name", Db.Scalar("SELECT surfaceFieldName FROM pal_SurfaceField WHERE recId=@p0", FieldId(id, "Name")));
         Assert.Equal(cat, Id("SELECT lookupCategory FROM pal_SurfaceField WHERE recId=@p0", FieldId(id, "Colour")));
         // the grid field links its child surface back to the parent
@@ -186,7 +199,9 @@ public class SurfaceTests
         s.PostBack("ddGroups", F("ddGroups", group.ToString()));
         Assert.Contains("Main_Info_City", s.Html);
 
+        Db.Exec("UPDATE pal_SurfaceField SET sequence=5 WHERE surfaceId=@p0 AND surfaceFieldName='Main_Info_City'", id);
         s.PostBack(Rows.Target(s.Html, "Main_Info_City", "lnkEditField"));
+        Assert.Contains("<option selected=\"selected\" value=\"5\">5</option>", s.Html);
         Assert.Contains("your changes were updated successfully.", s.Click("btnSaveSurfaceField", F("surfaceField$txtDisplay", "Town")));
         s.PostBack("btnCancelSurfaceField");
         Assert.Contains("the selected field was deleted successfully.", s.PostBack(Rows.Target(s.Html, "Main_Info_Town", "lnkRemoveField")));
@@ -194,6 +209,10 @@ public class SurfaceTests
 
         s.PostBack("btnSave", F("chkPublished", "on", "ddGroups", "0"));
         Assert.Contains("the field cannot be deleted as the App has been published.", s.PostBack(Rows.Target(s.Html, "Main_Info</td>", "lnkRemoveField")));
+
+        // a grid field with no surface chosen: the error page, and no half-read field is stored
+        AddField(s, 11, "Loose", group);
+        Assert.Equal(0, Id("SELECT COUNT(*) FROM pal_SurfaceField WHERE surfaceId=@p0 AND surfaceFieldDisplay='Loose'", id));
     }
 
     [Fact]

@@ -51,6 +51,10 @@ public class controls_admin_menu : System.Web.UI.UserControl
                             {
                                 pallete = "medical";
                             }
+                            else if (Page.AppRelativeVirtualPath.ToLower().Contains("sales"))
+                            {
+                                pallete = "sales";
+                            }
                             break;
                     }
 
@@ -130,7 +134,7 @@ public class controls_admin_menu : System.Web.UI.UserControl
                     else
                         sbModulesDisplay.Append("<li class=\"dropdown\">");
                     sbModulesDisplay.Append("<a href=\"#\" class=\"dropdown-toggle\" data-toggle=\"dropdown\" role=\"button\" aria-expanded=\"false\"><span class=\"glyphicon glyphicon-bed\"></span> Medical <span class=\"caret\"></span></a>");
-                    sbModulesDisplay.Append("<ul id=\"divScrollableMenu\" class=\"dropdown-menu scrollable-menu\" role=\"menu\">");
+                    sbModulesDisplay.Append("<ul id=\"divScrollableMenuMedical\" class=\"dropdown-menu scrollable-menu\" role=\"menu\">");
 
                     countModule = 0;
                     foreach (oModule mod in alModules)

@@ -319,6 +319,7 @@ public class controls_admin_users : System.Web.UI.UserControl
                 }
 
                 //Only show the specific items based on the different user types
+                divMimic.Visible = false;
                 if (ddUserType.SelectedValue != null && ddUserType.SelectedValue == ((int)pNums.UserType.Installation).ToString())
                 { //Show the modules that the user has access to
                     divModules.Visible = true;
@@ -438,6 +439,7 @@ public class controls_admin_users : System.Web.UI.UserControl
         protected void btnSave_Click(object sender, EventArgs e)
         {
             oUser user = new oUser();
+            bool isSaved = false;
             try
             {
                 encryption enc = new encryption("RESET_KEY_PLACEHOLDER");
@@ -446,6 +448,7 @@ public class controls_admin_users : System.Web.UI.UserControl
                 {
                     user = (oUser)Session["usr"];
                     SavePageFormValues(ref user);
+                    if (Response.RedirectLocation != null) return; // the form could not be read: on the way to /error
 
                     user.dateUpdated = System.DateTime.Now;
                     if (xData.UpdateTyped("recId", user.recId.ToString(), typeof(oUser), user, "pal_", true))
@@ -455,6 +458,7 @@ public class controls_admin_users : System.Web.UI.UserControl
                         BindUserData();
                         pnlResult.Visible = true;
                         lblResult.Text = "your changes were updated successfully.";
+                        isSaved = true;
                     }
                 }
                 else
@@ -463,6 +467,7 @@ public class controls_admin_users : System.Web.UI.UserControl
                     { //Save new user
                         user.dateCreated = DateTime.Now;
                         SavePageFormValues(ref user);
+                        if (Response.RedirectLocation != null) return; // the form could not be read: on the way to /error
 
                         user.recId = xData.SaveTyped("recId", typeof(oUser), user, "pal_", true);
                         if (user.recId > 0)
@@ -472,6 +477,7 @@ public class controls_admin_users : System.Web.UI.UserControl
                             BindUserData();
                             pnlResult.Visible = true;
                             lblResult.Text = "your user was created successfully.";
+                            isSaved = true;
                         }
                     }
                     else
@@ -481,7 +487,7 @@ public class controls_admin_users : System.Web.UI.UserControl
                     }
                 }
 
-                if (user.isReset)
+                if (user.isReset && isSaved)
                 {
                     //The encrypted reset code is URL encoded before it goes into the link
                     string encCode = HttpUtility.UrlEncode(enc.encryptValue(user.resetCode));

@@ -208,6 +208,7 @@ public partial class controls_admin_content : System.Web.UI.UserControl
                     // The session copy is kept so saving updates this record by its recId. If no
                     // row is found, the panel still opens with the form unchanged and no session
                     // object, so saving creates a new page.
+                    framework_library.utils.disposeSession("Content");
                     foreach (oContent _c in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oContent), "recId", contentId.ToString(), "", "pal_", false))
                     {
                         _Content = _c;

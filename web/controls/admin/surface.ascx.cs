@@ -48,13 +48,15 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             chkDefaultToForm.Checked = _Surface.isDefaultToForm;
             chkIsWizzard.Checked = _Surface.isWizzard;
             chkIsComparable.Checked = _Surface.isComparable;
-            // divColumnCount is only switched on here, never off. When it is already visible from
-            // an earlier edit, it stays visible.
+            // divColumnCount is shown only for a comparable surface, so no earlier edit's count is
+            // saved into another surface.
             if (chkIsComparable.Checked)
             {
                 txtColumnCount.Text = _Surface.columnCount.ToString();
                 divColumnCount.Visible = true;
             }
+            else
+                divColumnCount.Visible = false;
 
             chkIsLinkedSurface.Checked = _Surface.isLinkedSurface;
             chkIsDisableRequired.Checked = _Surface.isDisableRequired;
@@ -809,6 +811,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 //update
                 currSurface = (oSurface) Session["surface"];
                 SavePageFormValues(ref currSurface);
+                if (Response.RedirectLocation != null) return; // the form could not be read: on the way to /error
 
                 // When an edit session exists, this updates the surface. Otherwise it creates a
                 // new one after checking that the name is unique.
@@ -837,6 +840,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                     currSurface.isActive = true;
                     currSurface.dateCreated = DateTime.Now;
                     SavePageFormValues(ref currSurface);
+                    if (Response.RedirectLocation != null) return; // the form could not be read: on the way to /error
 
                     currSurface.recId = xData.SaveTyped("recId", typeof (oSurface), currSurface, "pal_", false);
                     // SaveTyped is taken to return a new recId greater than 0 on success.
@@ -1132,10 +1136,9 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
     }
     protected void chkIsLinkedSurface_CheckedChanged(object sender, EventArgs e)
     {
-        // This binds with surfaceId 0, so the current surface's existing links are not preselected
-        // and only surfaces with recId 0 are excluded. Links that were saved earlier show as
-        // unselected after this toggle.
-        BindLinkedSurfaces(0);
+        // This binds with the surface being edited, so its saved links stay selected and it is not
+        // offered as a link to itself.
+        BindLinkedSurfaces(utils.verifySession("surface") ? ((oSurface)Session["surface"]).recId : 0);
         divLinkedSurfaces.Visible = chkIsLinkedSurface.Checked;
     }
     protected void lnkLinkFilter_Click(object sender, EventArgs e)

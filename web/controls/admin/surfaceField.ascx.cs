@@ -59,6 +59,7 @@ public partial class controls_admin_surfaceField : UserControl
                 {
                     field = (oSurfaceField)Session["surfaceField"];
                     SaveFieldFormValues(ref field);
+                    if (Response.RedirectLocation != null) return false; // the form could not be read: on the way to /error
                     if (field.surfaceFieldTypeId == 11 && surface.name == field.relationalSurface)
                     {
                         pnlResultSurfaceField.Visible = true;
@@ -87,6 +88,7 @@ public partial class controls_admin_surfaceField : UserControl
                 else
                 {
                     SaveFieldFormValues(ref field);
+                    if (Response.RedirectLocation != null) return false; // the form could not be read: on the way to /error
                     if (field.surfaceFieldName.Length > 128)
                     {
                         pnlResultSurfaceField.Visible = true;
@@ -431,7 +433,7 @@ public partial class controls_admin_surfaceField : UserControl
                 oSurfaceField field = (oSurfaceField)Session["surfaceField"];
                 string folder = "surface/drawingConfig/" + field.recId;
                 string uploadedName = System.IO.Path.GetFileName(e.File.FileName);
-                string fileName = utils.RandomString(5, true) + uploadedName.Substring(uploadedName.LastIndexOf("."));
+                string fileName = utils.RandomString(5, true) + System.IO.Path.GetExtension(uploadedName);
                 string path = Server.MapPath("~/upload/" + folder + "/");
                 utils.validateFolder(path);
                 e.File.SaveAs(path + fileName);
@@ -1203,14 +1205,15 @@ public partial class controls_admin_surfaceField : UserControl
                 ddParentFields.Items.FindByValue(_SurfaceField.parentId.ToString()).Selected = true;
 
             if (_SurfaceField.sequence > 0)
-                ddSequence.SelectedItem.Text = _SurfaceField.sequence.ToString();
+                ddSequence.SelectedValue = _SurfaceField.sequence.ToString();
             if (_SurfaceField.gridSequence > 0)
-                ddGridSequence.SelectedItem.Text = _SurfaceField.gridSequence.ToString();
+                ddGridSequence.SelectedValue = _SurfaceField.gridSequence.ToString();
 
             if (_SurfaceField.accessLevel > 0 && ddAccessLevel.Items.FindByValue(_SurfaceField.accessLevel.ToString()) != null)
                 ddAccessLevel.SelectedValue = _SurfaceField.accessLevel.ToString();
 
-            ddLookupCategory.SelectedValue = _SurfaceField.lookupCategory.ToString();
+            if (ddLookupCategory.Items.FindByValue(_SurfaceField.lookupCategory.ToString()) != null)
+                ddLookupCategory.SelectedValue = _SurfaceField.lookupCategory.ToString();
 
             ddModuleLookup.ClearSelection();
             moduleSurfaceGroup.Visible = false;
@@ -1669,7 +1672,7 @@ public partial class controls_admin_surfaceField : UserControl
                 if (divSummaryGrid.Visible)
                     _SurfaceField.isControlled = chkSummaryGrid.Checked;
             }
-            else if (_SurfaceField.actionType == pNums.ActionType.Secure.GetHashCode())
+            else if (actionTypeGroup.Visible && ddActionTypes.SelectedValue == pNums.ActionType.Secure.GetHashCode().ToString())
             {
                 _SurfaceField.isControlled = true;
             }
@@ -2076,6 +2079,7 @@ public partial class controls_admin_surfaceField : UserControl
             ddLookupCategory.DataBind();
             ddLookupCategory.Items.Insert(0, new ListItem("select...", "0"));
 
+            ddModuleLookup.Items.Clear();
             foreach (DataRow row in xData.GetTypedByCriteriaSpecificTable("recId", typeof(oModule), "isActive,isPicklist", "1,1", "module", "pal_", false).Rows)
                 ddModuleLookup.Items.Add(new ListItem(row["module"].ToString(), row["objectName"].ToString()));
             ddModuleLookup.Items.Insert(0, new ListItem("select...", "0"));

@@ -254,6 +254,7 @@ public partial class controls_admin_surfaceLookups : System.Web.UI.UserControl, 
                 if (lookupId > 0)
                 {
                     Session["lookupId"] = lookupId;
+                    framework_library.utils.disposeSession("lookup");
 
                     // Items come back as object and are cast, so a row of another type would throw
                     // here.
