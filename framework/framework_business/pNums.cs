@@ -25,12 +25,12 @@ namespace framework_business
             LabelOnly = 40, Range = 41, Numeric = 42, Money = 43
         }
 
-        /// <summary>pal_SurfaceActionType.recId (6, 7 and 8 are literal ids in the code: Sum, Text Colour, field aggregation).</summary>
+        /// <summary>pal_SurfaceActionType.recId.</summary>
         public enum ActionType { Copy = 1, Condition = 2, Calculation = 3, Secure = 4, Visible = 5, Sum = 6, TextColour = 7, Aggregation = 8 }
 
         public enum AttachmentType { Image = 1, File = 2 }
 
-        /// <summary>pal_Template.templateTypeId: 2 = content templates, 3 = e-mail templates (campaigns use the literal 3).</summary>
+        /// <summary>pal_Template.templateTypeId.</summary>
         public enum TemplateType { ContentTemplate = 2, EmailTemplate = 3 }
 
         public enum ReportFieldType { SM = 1 }

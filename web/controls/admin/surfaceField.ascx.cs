@@ -60,17 +60,17 @@ public partial class controls_admin_surfaceField : UserControl
                     field = (oSurfaceField)Session["surfaceField"];
                     SaveFieldFormValues(ref field);
                     if (Response.RedirectLocation != null) return false; // the form could not be read: on the way to /error
-                    if (field.surfaceFieldTypeId == 11 && surface.name == field.relationalSurface)
+                    if (field.surfaceFieldTypeId == pNums.FieldType.Grid.GetHashCode() && surface.name == field.relationalSurface)
                     {
                         pnlResultSurfaceField.Visible = true;
                         lblResultSurfaceField.Text = "The surface app " + surface.name + " cannot be added as a grid field to the surface app " + surface.name + ".";
                     }
-                    else if (field.surfaceFieldTypeId == 13 && field.relationalFields == "0")
+                    else if (field.surfaceFieldTypeId == pNums.FieldType.SurfaceLookup.GetHashCode() && field.relationalFields == "0")
                     {
                         pnlResultSurfaceField.Visible = true;
                         lblResultSurfaceField.Text = "Please select a Surface Field.";
                     }
-                    else if (field.surfaceFieldTypeId == 28 && field.controlledValue == pNums.Module.ImageMap.GetHashCode().ToString() && field.placeholder == string.Empty)
+                    else if (field.surfaceFieldTypeId == pNums.FieldType.Control.GetHashCode() && field.controlledValue == pNums.Module.ImageMap.GetHashCode().ToString() && field.placeholder == string.Empty)
                     {
                         pnlResultSurfaceField.Visible = true;
                         lblResultSurfaceField.Text = "Please upload an image.";
@@ -94,19 +94,19 @@ public partial class controls_admin_surfaceField : UserControl
                         pnlResultSurfaceField.Visible = true;
                         lblResultSurfaceField.Text = "The total surface field name cannot exceed 128 characters. Please choose a shorter Name, use Display Text to display a longer value.";
                     }
-                    else if (field.parentId == 0 && field.surfaceFieldTypeId != 1 && field.surfaceFieldTypeId != 16)
+                    else if (field.parentId == 0 && field.surfaceFieldTypeId != pNums.FieldType.Tab.GetHashCode() && field.surfaceFieldTypeId != pNums.FieldType.Wizard.GetHashCode())
                     {
                         pnlResultSurfaceField.Visible = true;
                         lblResultSurfaceField.Text = "Parent cannot be \"None\".";
                     }
                     else if (!xData.VerifyExists("recId", typeof(oSurfaceField), "surfaceId,surfaceFieldName", surface.recId + "," + field.surfaceFieldName, "", "pal_", false))
                     {
-                        if (field.surfaceFieldTypeId == 11 && surface.name == field.relationalSurface)
+                        if (field.surfaceFieldTypeId == pNums.FieldType.Grid.GetHashCode() && surface.name == field.relationalSurface)
                         {
                             pnlResultSurfaceField.Visible = true;
                             lblResultSurfaceField.Text = "The surface app " + surface.name + " cannot be added as a grid field to the surface app " + surface.name + ".";
                         }
-                        else if (field.surfaceFieldTypeId == 13 && field.relationalFields == "0")
+                        else if (field.surfaceFieldTypeId == pNums.FieldType.SurfaceLookup.GetHashCode() && field.relationalFields == "0")
                         {
                             pnlResultSurfaceField.Visible = true;
                             lblResultSurfaceField.Text = "Please select a Surface Field.";
@@ -133,7 +133,7 @@ public partial class controls_admin_surfaceField : UserControl
                     }
                 }
 
-                if (field.recId > 0 && field.surfaceFieldTypeId == 28 && field.controlledValue == pNums.Module.Signature.GetHashCode().ToString())
+                if (field.recId > 0 && field.surfaceFieldTypeId == pNums.FieldType.Control.GetHashCode() && field.controlledValue == pNums.Module.Signature.GetHashCode().ToString())
                 {
                     oSurfaceSignatureConfig signatureConfig = new oSurfaceSignatureConfig();
                     foreach (object item in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceSignatureConfig), "fieldId", field.recId.ToString(), "", "pal_", false))
@@ -154,7 +154,7 @@ public partial class controls_admin_surfaceField : UserControl
                         xData.SaveTyped("recId", typeof(oSurfaceSignatureConfig), signatureConfig, "pal_", false);
                 }
 
-                if (field.recId > 0 && field.surfaceFieldTypeId == 28 && field.controlledValue == pNums.Module.Drawing.GetHashCode().ToString())
+                if (field.recId > 0 && field.surfaceFieldTypeId == pNums.FieldType.Control.GetHashCode() && field.controlledValue == pNums.Module.Drawing.GetHashCode().ToString())
                 {
                     oSurfaceDrawingConfig drawingConfig = new oSurfaceDrawingConfig();
                     foreach (object item in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceDrawingConfig), "fieldId", field.recId.ToString(), "", "pal_", false))
@@ -235,7 +235,7 @@ public partial class controls_admin_surfaceField : UserControl
     {
         try
         {
-            string surfaceName = ((DropDownList)sender).SelectedValue.ToString();
+            string surfaceName = ((DropDownList)sender).SelectedValue;
             BindSurfaceAppFields(surfaceName);
         }
         catch (Exception ex)
@@ -247,7 +247,7 @@ public partial class controls_admin_surfaceField : UserControl
 
     protected void ddActionTypes_SelectedIndexChanged(object sender, EventArgs e)
     {
-        string actionTypeId = ddActionTypes.SelectedValue.ToString();
+        string actionTypeId = ddActionTypes.SelectedValue;
         BindActions(actionTypeId);
         ClearActionControls();
     }
@@ -1048,7 +1048,7 @@ public partial class controls_admin_surfaceField : UserControl
                     break;
 
                 case "Sum":
-                    if (actionType != 6)
+                    if (actionType != pNums.ActionType.Sum.GetHashCode())
                     {
                         SelectFieldAggregation(actionType, actionValue);
                         break;
@@ -1132,7 +1132,7 @@ public partial class controls_admin_surfaceField : UserControl
 
     private void SelectFieldAggregation(int actionType, string actionValue)
     {
-        if (actionType != 8)
+        if (actionType != pNums.ActionType.Aggregation.GetHashCode())
             return;
 
         fieldAggregationGroup.Visible = true;
@@ -1217,9 +1217,9 @@ public partial class controls_admin_surfaceField : UserControl
 
             ddModuleLookup.ClearSelection();
             moduleSurfaceGroup.Visible = false;
-            if (_SurfaceField.relationalObject.ToString().Length > 0 && ddModuleLookup.Items.FindByValue(_SurfaceField.relationalObject.ToString()) != null)
+            if (_SurfaceField.relationalObject.Length > 0 && ddModuleLookup.Items.FindByValue(_SurfaceField.relationalObject) != null)
             {
-                ddModuleLookup.SelectedValue = _SurfaceField.relationalObject.ToString();
+                ddModuleLookup.SelectedValue = _SurfaceField.relationalObject;
                 if (ddModuleLookup.SelectedItem.Text == "Surface")
                 {
                     moduleSurfaceGroup.Visible = true;
@@ -1248,9 +1248,9 @@ public partial class controls_admin_surfaceField : UserControl
                 }
             }
 
-            if (_SurfaceField.relationalSurface.ToString().Length > 0 && ddLabelSurface.Items.FindByValue(_SurfaceField.relationalSurface.ToString()) != null)
+            if (_SurfaceField.relationalSurface.Length > 0 && ddLabelSurface.Items.FindByValue(_SurfaceField.relationalSurface) != null)
             {
-                ddLabelSurface.SelectedValue = _SurfaceField.relationalSurface.ToString();
+                ddLabelSurface.SelectedValue = _SurfaceField.relationalSurface;
                 if (ddLabelSurface.SelectedValue != "user" && ddLabelSurface.SelectedValue != "date" && ddLabelSurface.SelectedValue != "static")
                 {
                     BindLabelSourceFields(ddLabelSurface.SelectedValue);
@@ -1264,10 +1264,10 @@ public partial class controls_admin_surfaceField : UserControl
                     txtStaticLabel.Text = _SurfaceField.relationalValues;
                 }
             }
-            if (_SurfaceField.relationalSurface.ToString().Length > 0 && ddLabelSurface.Items.FindByValue(_SurfaceField.relationalSurface.ToString()) != null
-                && _SurfaceField.relationalFields.ToString().Length > 0 && ddLabelSource.Items.FindByValue(_SurfaceField.relationalFields.ToString()) != null)
+            if (_SurfaceField.relationalSurface.Length > 0 && ddLabelSurface.Items.FindByValue(_SurfaceField.relationalSurface) != null
+                && _SurfaceField.relationalFields.Length > 0 && ddLabelSource.Items.FindByValue(_SurfaceField.relationalFields) != null)
             {
-                ddLabelSource.SelectedValue = _SurfaceField.relationalFields.ToString();
+                ddLabelSource.SelectedValue = _SurfaceField.relationalFields;
             }
 
             ddFieldSize.SelectedValue = "6";
@@ -1295,9 +1295,9 @@ public partial class controls_admin_surfaceField : UserControl
 
             if (_SurfaceField.contentId != 0)
             {
-                if (_SurfaceField.surfaceFieldTypeId == 18)
+                if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Content.GetHashCode())
                     ddContent.SelectedValue = _SurfaceField.contentId.ToString();
-                if (_SurfaceField.surfaceFieldTypeId == 24)
+                if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Composite.GetHashCode())
                     ddComposite.SelectedValue = _SurfaceField.contentId.ToString();
             }
 
@@ -1319,10 +1319,10 @@ public partial class controls_admin_surfaceField : UserControl
             stylingTextColourGroup.Visible = false;
             mapFieldsGroup.Visible = false;
 
-            if (_SurfaceField.surfaceFieldTypeId == 27 || _SurfaceField.surfaceFieldTypeId == 22)
+            if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Location.GetHashCode() || _SurfaceField.surfaceFieldTypeId == pNums.FieldType.Map.GetHashCode())
                 mapFieldsGroup.Visible = true;
 
-            if (_SurfaceField.surfaceFieldTypeId == 28)
+            if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Control.GetHashCode())
             {
                 controlsGroup.Visible = true;
                 if (ddControls.Items.FindByValue(_SurfaceField.controlledValue) != null)
@@ -1341,7 +1341,7 @@ public partial class controls_admin_surfaceField : UserControl
                     ddControls.SelectedValue = "0";
                 }
 
-                if (int.Parse(ddControls.SelectedValue) == 63)
+                if (int.Parse(ddControls.SelectedValue) == pNums.Module.Signature.GetHashCode())
                 {
                     foreach (oSurfaceSignatureConfig signatureConfig in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceSignatureConfig), "fieldId", _SurfaceField.recId.ToString(), "", "pal_", false))
                     {
@@ -1354,7 +1354,7 @@ public partial class controls_admin_surfaceField : UserControl
                     }
                 }
 
-                if (int.Parse(ddControls.SelectedValue) == 64)
+                if (int.Parse(ddControls.SelectedValue) == pNums.Module.Drawing.GetHashCode())
                 {
                     foreach (oSurfaceDrawingConfig drawingConfig in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceDrawingConfig), "fieldId", _SurfaceField.recId.ToString(), "", "pal_", false))
                     {
@@ -1364,7 +1364,7 @@ public partial class controls_admin_surfaceField : UserControl
                 }
             }
 
-            if (_SurfaceField.surfaceFieldTypeId == 7)
+            if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Date.GetHashCode())
             {
                 dateTypeGroup.Visible = true;
                 if (ddSurfaceDateType.Items.FindByValue(_SurfaceField.surfaceDateTypeId.ToString()) != null)
@@ -1373,7 +1373,7 @@ public partial class controls_admin_surfaceField : UserControl
                     ddSurfaceDateType.SelectedIndex = 0;
             }
 
-            if (_SurfaceField.surfaceFieldTypeId == 3)
+            if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Text.GetHashCode())
             {
                 if (ddlValidationType.Items.FindByValue(_SurfaceField.validationType.ToString()) != null)
                     ddlValidationType.SelectedValue = _SurfaceField.validationType.ToString();
@@ -1387,7 +1387,7 @@ public partial class controls_admin_surfaceField : UserControl
             chkCurrency.Checked = _SurfaceField.isCurrency;
             chkVerticalHeader.Checked = _SurfaceField.isVerticalHeader;
             chkSummaryGrid.Checked = false;
-            if (_SurfaceField.surfaceFieldTypeId == 11)
+            if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Grid.GetHashCode())
                 chkSummaryGrid.Checked = _SurfaceField.isControlled;
             chkIsCloneable.Checked = _SurfaceField.isCloneable;
 
@@ -1409,7 +1409,7 @@ public partial class controls_admin_surfaceField : UserControl
                         }
                     }
                 }
-                if (ddRelationalFieldValue.Items.FindByValue(_SurfaceField.relationalValues.ToString()) != null)
+                if (ddRelationalFieldValue.Items.FindByValue(_SurfaceField.relationalValues) != null)
                     ddRelationalFieldValue.SelectedValue = _SurfaceField.relationalValues;
                 txtRelationalOrderBy.Text = _SurfaceField.relationalOrderBy;
                 txtRelationalWhere.Text = _SurfaceField.relationalWhere;
@@ -1590,7 +1590,7 @@ public partial class controls_admin_surfaceField : UserControl
                     int selectedParentId = int.Parse(ddParentFields.SelectedValue);
                     foreach (oSurfaceField parentField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId", selectedParentId.ToString(), "", "pal_", false))
                     {
-                        if (parentField.surfaceFieldTypeId != 16)
+                        if (parentField.surfaceFieldTypeId != pNums.FieldType.Wizard.GetHashCode())
                         {
                             foreach (object grandParent in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId", parentField.parentId.ToString(), "", "pal_", false))
                                 namePrefix = utils.stripCharacters(((oSurfaceField)grandParent).surfaceFieldDisplay).Replace(" ", "") + "_";
@@ -1617,10 +1617,10 @@ public partial class controls_admin_surfaceField : UserControl
             }
 
             string relationalSurface = "";
-            if (_SurfaceField.surfaceFieldTypeId == 11 || _SurfaceField.surfaceFieldTypeId == 13)
+            if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Grid.GetHashCode() || _SurfaceField.surfaceFieldTypeId == pNums.FieldType.SurfaceLookup.GetHashCode())
             {
                 relationalSurface = ddSurfaceApps.SelectedValue;
-                if (_SurfaceField.surfaceFieldTypeId == 11)
+                if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Grid.GetHashCode())
                 {
                     SaveGridFieldSurfaceLink(relationalSurface);
                     _SurfaceField.defaultToCurrent = chkDefaultCurrent.Checked;
@@ -1631,24 +1631,24 @@ public partial class controls_admin_surfaceField : UserControl
             _SurfaceField.surfaceFieldSize = Convert.ToInt32(ddFieldSize.SelectedValue);
             _SurfaceField.labelSize = Convert.ToInt32(ddLabelSize.SelectedValue);
 
-            if (_SurfaceField.surfaceFieldTypeId == 13)
+            if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.SurfaceLookup.GetHashCode())
                 _SurfaceField.relationalFields = ddSurfaceAppFields.SelectedValue;
 
-            if (_SurfaceField.surfaceFieldTypeId == 29)
+            if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Label.GetHashCode())
             {
                 _SurfaceField.relationalSurface = ddLabelSurface.SelectedValue;
                 _SurfaceField.relationalFields = ddLabelSource.SelectedValue;
                 _SurfaceField.relationalValues = txtStaticLabel.Text;
             }
 
-            if (_SurfaceField.surfaceFieldTypeId == 18)
+            if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Content.GetHashCode())
             {
                 int contentId = 0;
                 int.TryParse(ddContent.SelectedValue, out contentId);
                 _SurfaceField.contentId = contentId;
             }
 
-            if (_SurfaceField.surfaceFieldTypeId == 7)
+            if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Date.GetHashCode())
             {
                 _SurfaceField.defaultToCurrent = chkDefaultCurrent.Checked;
                 if (ddSurfaceDateType.SelectedItem != null)
@@ -1658,16 +1658,16 @@ public partial class controls_admin_surfaceField : UserControl
 
             _SurfaceField.isControlled = false;
             _SurfaceField.controlledValue = "";
-            if (_SurfaceField.surfaceFieldTypeId == 4)
+            if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Integer.GetHashCode())
             {
                 _SurfaceField.isControlled = chkIsControlled.Checked;
                 _SurfaceField.controlledValue = txtControlledValue.Value;
             }
-            else if (_SurfaceField.surfaceFieldTypeId == 2)
+            else if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Group.GetHashCode())
             {
                 _SurfaceField.isControlled = chkGroupDefaultCollapsed.Checked;
             }
-            else if (_SurfaceField.surfaceFieldTypeId == 11)
+            else if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Grid.GetHashCode())
             {
                 if (divSummaryGrid.Visible)
                     _SurfaceField.isControlled = chkSummaryGrid.Checked;
@@ -1677,7 +1677,7 @@ public partial class controls_admin_surfaceField : UserControl
                 _SurfaceField.isControlled = true;
             }
 
-            if (_SurfaceField.surfaceFieldTypeId == 28)
+            if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Control.GetHashCode())
             {
                 int moduleId = 0;
                 int.TryParse(ddControls.SelectedValue, out moduleId);
@@ -1690,7 +1690,7 @@ public partial class controls_admin_surfaceField : UserControl
 
             _SurfaceField.controlText = txtControlText.Value;
 
-            if (_SurfaceField.surfaceFieldTypeId == 24)
+            if (_SurfaceField.surfaceFieldTypeId == pNums.FieldType.Composite.GetHashCode())
             {
                 int compositeId = 0;
                 int.TryParse(ddComposite.SelectedValue, out compositeId);
@@ -1719,20 +1719,20 @@ public partial class controls_admin_surfaceField : UserControl
                 else if (lookupCalcSurfaceGroup.Visible && ddLookupCalcSurface.SelectedItem != null && _SurfaceField.actionType == pNums.ActionType.Calculation.GetHashCode())
                 {
                     if (lookupCalcSurfaceFieldGroup.Visible && ddLookupCalcSurfaceField.SelectedItem != null)
-                        _SurfaceField.actionValue = ddLookupCalcSurfaceField.SelectedItem.Value.ToString();
+                        _SurfaceField.actionValue = ddLookupCalcSurfaceField.SelectedItem.Value;
                     else
-                        _SurfaceField.actionValue = ddLookupCalcSurface.SelectedItem.Value.ToString();
+                        _SurfaceField.actionValue = ddLookupCalcSurface.SelectedItem.Value;
                 }
                 else if (actionSourceGroup2.Visible && ddActionSource2.SelectedItem != null && _SurfaceField.actionType == pNums.ActionType.Calculation.GetHashCode())
                 {
                     _SurfaceField.actionValue = ddActionSource2.SelectedItem.Value;
                 }
 
-                if (_SurfaceField.actionType == 6 && ddAggregationSurface.SelectedItem != null)
+                if (_SurfaceField.actionType == pNums.ActionType.Sum.GetHashCode() && ddAggregationSurface.SelectedItem != null)
                 {
                     _SurfaceField.actionValue = ddAggregationSurface.SelectedItem.Value;
                 }
-                else if (_SurfaceField.actionType == 7 && stylingTextColourGroup.Visible)
+                else if (_SurfaceField.actionType == pNums.ActionType.TextColour.GetHashCode() && stylingTextColourGroup.Visible)
                 {
                     string rule = "";
                     if (ddStylingTextColourRule.SelectedItem != null && ddStylingTextColourRule.SelectedItem.Value == "Less Than")
@@ -1743,13 +1743,13 @@ public partial class controls_admin_surfaceField : UserControl
                         colour = ddStylingTextColourColour.SelectedItem.Value;
                     _SurfaceField.actionValue = rule + "|" + value + "|" + colour;
                 }
-                else if (_SurfaceField.actionType == 8 && lstFieldAggregation.SelectedItem != null)
+                else if (_SurfaceField.actionType == pNums.ActionType.Aggregation.GetHashCode() && lstFieldAggregation.SelectedItem != null)
                 {
                     string aggregationFields = "";
                     foreach (ListItem item in Extensions.GetSelectedItems(lstFieldAggregation.Items))
                     {
                         if (item.Selected)
-                            aggregationFields = aggregationFields + item.Value.ToString() + "|";
+                            aggregationFields = aggregationFields + item.Value + "|";
                     }
                     _SurfaceField.actionValue = aggregationFields;
                 }
