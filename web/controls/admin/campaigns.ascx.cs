@@ -114,14 +114,14 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
     {
         get
         {
-            int x = 0;
+            int includedCount = 0;
 
             DataTable dtRecipient = (DataTable)Session["dtRecipient"];
             foreach (DataRow r in dtRecipient.Rows)
                 if (r["isIncluded"].ToString() == "True")
-                    x++;
+                    includedCount++;
 
-            return x;
+            return includedCount;
         }
     }
 
@@ -130,7 +130,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
         get
         {
             ArrayList col_SMSCredit = xData.GetTypedByCriteriaSpecific("recId", typeof(oSMSCredit), "customerCode", handler.ReturnSetup(false).code, "", "pal_", true);
-            return ((oSMSCredit)col_SMSCredit[0]);
+            return (oSMSCredit)col_SMSCredit[0];
         }
     }
 
@@ -217,9 +217,9 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
             lblTotalAvailable.Text = SMSCredit.availableBalance.ToString();
             CheckThreshold();
 
-            ArrayList col_apps = xData.GetTypedByCriteriaSpecific("recId", typeof(ovCampaignDetail), "", "", "campaignTitle", "pal_", false);
+            ArrayList col_campaigns = xData.GetTypedByCriteriaSpecific("recId", typeof(ovCampaignDetail), "", "", "campaignTitle", "pal_", false);
 
-            rptCampaigns.DataSource = col_apps;
+            rptCampaigns.DataSource = col_campaigns;
             rptCampaigns.DataBind();
 
             BindLog();
@@ -281,7 +281,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
 
         try
         {
-            col = xData.GetTypedByCriteriaSpecific("recId", typeof(oTemplate), "templateTypeId", "3", "templateName", "pal_", false);
+            col = xData.GetTypedByCriteriaSpecific("recId", typeof(oTemplate), "templateTypeId", ((int)pNums.TemplateType.EmailTemplate).ToString(), "templateName", "pal_", false);
 
             ddEmailTemplate.DataSource = col;
             ddEmailTemplate.DataTextField = "templateName";
@@ -536,7 +536,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
     {
         try
         {
-            int surfaceId = Convert.ToInt32(ddRecipientSurface.SelectedValue.ToString());
+            int surfaceId = Convert.ToInt32(ddRecipientSurface.SelectedValue);
             oSurface surface = new oSurface();
 
             ArrayList col_surfaces = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", surfaceId.ToString(), "", "pal_", false);
@@ -561,16 +561,16 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
                 foreach (ListItem schoolItem in lstRecipientFilterSchool.Items.GetSelectedItems())
                     if (schoolItem.Selected)
                         if (schoolFilterValue != string.Empty)
-                            schoolFilterValue = schoolFilterValue + "," + QuoteFilterValue(schoolItem.Value.ToString());
+                            schoolFilterValue = schoolFilterValue + "," + QuoteFilterValue(schoolItem.Value);
                         else
-                            schoolFilterValue = schoolFilterValue + QuoteFilterValue(schoolItem.Value.ToString());
+                            schoolFilterValue = schoolFilterValue + QuoteFilterValue(schoolItem.Value);
 
                 foreach (ListItem intakeYearItem in lstRecipientFilterIntakeYear.Items.GetSelectedItems())
                     if (intakeYearItem.Selected)
                         if (intakeYearFilterValue != string.Empty)
-                            intakeYearFilterValue = intakeYearFilterValue + "," + QuoteFilterValue(intakeYearItem.Value.ToString());
+                            intakeYearFilterValue = intakeYearFilterValue + "," + QuoteFilterValue(intakeYearItem.Value);
                         else
-                            intakeYearFilterValue = intakeYearFilterValue + QuoteFilterValue(intakeYearItem.Value.ToString());
+                            intakeYearFilterValue = intakeYearFilterValue + QuoteFilterValue(intakeYearItem.Value);
 
                 filterValue = schoolFilterValue + "|" + intakeYearFilterValue;
 
@@ -592,14 +592,14 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
             }
             else
             {
-                filterField = ddRecipientFilter.SelectedValue.ToString();
+                filterField = ddRecipientFilter.SelectedValue;
 
                 foreach (ListItem item in lstRecipientFilterValue.Items.GetSelectedItems())
                     if (item.Selected)
                         if (filterValue != string.Empty)
-                            filterValue = filterValue + "," + QuoteFilterValue(item.Text.ToString());
+                            filterValue = filterValue + "," + QuoteFilterValue(item.Text);
                         else
-                            filterValue = filterValue + QuoteFilterValue(item.Text.ToString());
+                            filterValue = filterValue + QuoteFilterValue(item.Text);
 
                 // filter
                 if (filterField != "0" && filterValue != string.Empty)
@@ -607,7 +607,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
             }
 
             // set the dt
-            if (surfaceId > 0 && ddRecipientName.SelectedValue.ToString() != "0" && ddRecipientNumber.SelectedValue.ToString() != "0")
+            if (surfaceId > 0 && ddRecipientName.SelectedValue != "0" && ddRecipientNumber.SelectedValue != "0")
             {
                 int rowCount = 0;
                 if (surface.isPublished)
@@ -617,8 +617,8 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
 
                 oCampaign campaign = (oCampaign)Session["Campaign"];
                 campaign.contactSourceSurface = surfaceId;
-                campaign.contactNumberField = ddRecipientNumber.SelectedValue.ToString();
-                campaign.contactNameField = ddRecipientName.SelectedValue.ToString();
+                campaign.contactNumberField = ddRecipientNumber.SelectedValue;
+                campaign.contactNameField = ddRecipientName.SelectedValue;
                 campaign.filterField = filterField;
                 campaign.filterValue = filterValue;
                 xData.UpdateTyped("recId", campaign.recId.ToString(), typeof(oCampaign), campaign, "pal_", false);
@@ -633,13 +633,13 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
                 if (dtSource.Rows.Count > 0)
                 {
                     DataView view = new DataView(dtSource);
-                    DataTable distinctValues = view.ToTable("Recipients", false, ddRecipientName.SelectedValue.ToString(), ddRecipientNumber.SelectedValue.ToString(), "itemID");
+                    DataTable distinctValues = view.ToTable("Recipients", false, ddRecipientName.SelectedValue, ddRecipientNumber.SelectedValue, "itemID");
 
                     foreach (DataRow r in distinctValues.Rows)
                     {
                         DataRow newRecipientRow = dtRecipient.NewRow();
-                        newRecipientRow["recipientName"] = r[ddRecipientName.SelectedValue.ToString()].ToString();
-                        newRecipientRow["recipientNumber"] = r[ddRecipientNumber.SelectedValue.ToString()].ToString();
+                        newRecipientRow["recipientName"] = r[ddRecipientName.SelectedValue].ToString();
+                        newRecipientRow["recipientNumber"] = r[ddRecipientNumber.SelectedValue].ToString();
                         newRecipientRow["surfaceItemId"] = r["itemID"].ToString();
                         newRecipientRow["isIncluded"] = false;
                         newRecipientRow["recId"] = 0;
@@ -1553,12 +1553,12 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
 
                 if (MessageType == "sms")
                 {
-                    dt_fieldsN = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "isActive,validationType,surfaceId", "1," + ((int)enValidationTypes.NUMERIC).ToString() + "," + ddRecipientSurface.SelectedValue.ToString(), "surfaceFieldName", "pal_", false);
+                    dt_fieldsN = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "isActive,validationType,surfaceId", "1," + ((int)enValidationTypes.NUMERIC).ToString() + "," + ddRecipientSurface.SelectedValue, "surfaceFieldName", "pal_", false);
 
                     if (handler.ReturnSetup(false).code != "PROP-1")
                     {
                         // get all related fields (we need to know type)
-                        foreach (oSurfaceField sf in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "isActive,surfaceFieldTypeId,surfaceId", "1,29," + ddRecipientSurface.SelectedValue.ToString(), "surfaceFieldName", "pal_", false))
+                        foreach (oSurfaceField sf in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "isActive,surfaceFieldTypeId,surfaceId", "1,29," + ddRecipientSurface.SelectedValue, "surfaceFieldName", "pal_", false))
                         {
                             // get the actual fields
                             ArrayList col_Rel_Fields = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId,validationType", sf.relationalFields + "," + ((int)enValidationTypes.NUMERIC).ToString(), "", "pal_", false);
@@ -1582,12 +1582,12 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
                 }
                 else if (MessageType == "email")
                 {
-                    dt_fields = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "isActive,validationType,surfaceId", "1," + ((int)enValidationTypes.EMAIL).ToString() + "," + ddRecipientSurface.SelectedValue.ToString(), "surfaceFieldName", "pal_", false);
+                    dt_fields = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "isActive,validationType,surfaceId", "1," + ((int)enValidationTypes.EMAIL).ToString() + "," + ddRecipientSurface.SelectedValue, "surfaceFieldName", "pal_", false);
 
                     if (handler.ReturnSetup(false).code != "PROP-1")
                     {
                         // get all related fields (we need to know type)
-                        foreach (oSurfaceField sf in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "isActive,surfaceFieldTypeId,surfaceId", "1,29," + ddRecipientSurface.SelectedValue.ToString(), "surfaceFieldName", "pal_", false))
+                        foreach (oSurfaceField sf in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "isActive,surfaceFieldTypeId,surfaceId", "1,29," + ddRecipientSurface.SelectedValue, "surfaceFieldName", "pal_", false))
                         {
                             // get the actual fields
                             ArrayList col_Rel_Fields = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId,validationType", sf.relationalFields + "," + ((int)enValidationTypes.EMAIL).ToString(), "", "pal_", false);
@@ -1613,9 +1613,9 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
                 // get the fields
                 DataTable dt_name_fields;
                 if (handler.ReturnSetup(false).code == "PROP-1") // set for prop
-                    dt_name_fields = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "isActive,surfaceFieldTypeId,surfaceId,surfaceFieldName", "1,3," + ddRecipientSurface.SelectedValue.ToString() + ",~%name", "surfaceFieldName", "pal_", false);
+                    dt_name_fields = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "isActive,surfaceFieldTypeId,surfaceId,surfaceFieldName", "1,3," + ddRecipientSurface.SelectedValue + ",~%name", "surfaceFieldName", "pal_", false);
                 else // set for all others
-                    dt_name_fields = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "isActive,surfaceFieldTypeId,surfaceId,surfaceFieldName", "1,~()3|29," + ddRecipientSurface.SelectedValue.ToString() + ",~%name", "surfaceFieldName", "pal_", false);
+                    dt_name_fields = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "isActive,surfaceFieldTypeId,surfaceId,surfaceFieldName", "1,~()3|29," + ddRecipientSurface.SelectedValue + ",~%name", "surfaceFieldName", "pal_", false);
                 
                 ddRecipientName.DataSource = dt_name_fields;
                 ddRecipientName.DataTextField = "surfaceFieldDisplay";
@@ -1641,21 +1641,21 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
 
                     // bind the Intake Years
                     lstRecipientFilterIntakeYear.Items.Clear();
-                    for (int x = 2010; x <= DateTime.Now.Year; x++)
+                    for (int year = 2010; year <= DateTime.Now.Year; year++)
                     {
-                        string display = x.ToString();
-                        if (x == DateTime.Now.Year - 4)
-                            display = x.ToString() + " (Grade 8)";
-                        if (x == DateTime.Now.Year - 3)
-                            display = x.ToString() + " (Grade 9)";
-                        if (x == DateTime.Now.Year - 2)
-                            display = x.ToString() + " (Grade 10)";
-                        if (x == DateTime.Now.Year - 1)
-                            display = x.ToString() + " (Grade 11)";
-                        if (x == DateTime.Now.Year)
-                            display = x.ToString() + " (Grade 12)";
+                        string display = year.ToString();
+                        if (year == DateTime.Now.Year - 4)
+                            display = year.ToString() + " (Grade 8)";
+                        if (year == DateTime.Now.Year - 3)
+                            display = year.ToString() + " (Grade 9)";
+                        if (year == DateTime.Now.Year - 2)
+                            display = year.ToString() + " (Grade 10)";
+                        if (year == DateTime.Now.Year - 1)
+                            display = year.ToString() + " (Grade 11)";
+                        if (year == DateTime.Now.Year)
+                            display = year.ToString() + " (Grade 12)";
 
-                        lstRecipientFilterIntakeYear.Items.Add(new ListItem(display, x.ToString()));
+                        lstRecipientFilterIntakeYear.Items.Add(new ListItem(display, year.ToString()));
                     }
                 }
                 else if (handler.ReturnSetup(false).code == "PROP-1")
@@ -1668,7 +1668,7 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
                     divFilterStandard.Visible = true;
                     divFilterPRINORA.Visible = false;
                     // set filters for standard
-                    dt_fields = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "isActive,surfaceFieldTypeId,surfaceId", "1,6," + ddRecipientSurface.SelectedValue.ToString(), "surfaceFieldName", "pal_", false);
+                    dt_fields = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "isActive,surfaceFieldTypeId,surfaceId", "1,6," + ddRecipientSurface.SelectedValue, "surfaceFieldName", "pal_", false);
                     ddRecipientFilter.DataSource = dt_fields;
                     ddRecipientFilter.DataTextField = "surfaceFieldName";
                     ddRecipientFilter.DataValueField = "surfaceFieldName";
@@ -1680,11 +1680,11 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
                 {
                     oCampaign campaign = (oCampaign)Session["Campaign"];
 
-                    if (ddRecipientNumber.Items.FindByValue(campaign.contactNumberField.ToString()) != null)
-                        ddRecipientNumber.Items.FindByValue(campaign.contactNumberField.ToString()).Selected = true;
+                    if (ddRecipientNumber.Items.FindByValue(campaign.contactNumberField) != null)
+                        ddRecipientNumber.Items.FindByValue(campaign.contactNumberField).Selected = true;
 
-                    if (ddRecipientName.Items.FindByValue(campaign.contactNameField.ToString()) != null)
-                        ddRecipientName.Items.FindByValue(campaign.contactNameField.ToString()).Selected = true;
+                    if (ddRecipientName.Items.FindByValue(campaign.contactNameField) != null)
+                        ddRecipientName.Items.FindByValue(campaign.contactNameField).Selected = true;
 
                     if (handler.ReturnSetup(false).code == "STUD-1")
                     {
@@ -1714,9 +1714,9 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
                     else
                     {
                         // standard
-                        if (ddRecipientFilter.Items.FindByValue(campaign.filterField.ToString()) != null)
+                        if (ddRecipientFilter.Items.FindByValue(campaign.filterField) != null)
                         {
-                            ddRecipientFilter.Items.FindByValue(campaign.filterField.ToString()).Selected = true;
+                            ddRecipientFilter.Items.FindByValue(campaign.filterField).Selected = true;
                             ddRecipientFilter_SelectedIndexChanged(null, null);
                         }
                     }
@@ -1804,8 +1804,8 @@ public class controls_admin_campaigns : System.Web.UI.UserControl
 
             oCampaign campaign = new oCampaign();
 
-            string nameValue = ddRecipientName.SelectedValue.ToString();
-            string numberValue = ddRecipientNumber.SelectedValue.ToString();
+            string nameValue = ddRecipientName.SelectedValue;
+            string numberValue = ddRecipientNumber.SelectedValue;
 
             if (utils.verifySession("Campaign"))
             {
