@@ -289,7 +289,7 @@ public partial class controls_admin_canvas : System.Web.UI.UserControl
 
             //find selected content option
             ArrayList colCanvasMetaData = xData.GetTypedByCriteriaSpecific("recId", typeof(oCanvasMetaData), "canvasId,isActive", _canvas.recId + ",1", "sequence", "pal_", false);
-            foreach (oCanvasMetaData canvasMetaData in (ArrayList)colCanvasMetaData)
+            foreach (oCanvasMetaData canvasMetaData in colCanvasMetaData)
             {
                 if (this.ddCanvasType.Items.FindByValue(canvasMetaData.moduleId.ToString()) != null)
                     this.ddCanvasType.SelectedValue = canvasMetaData.moduleId.ToString();
@@ -407,13 +407,13 @@ public partial class controls_admin_canvas : System.Web.UI.UserControl
             _canvas.userTypes = string.Empty;
             foreach (ListItem userType in lstUserTypes.Items)
                 if (userType.Selected)
-                    if (_canvas.userTypes == string.Empty) _canvas.userTypes = userType.Value.ToString();
+                    if (_canvas.userTypes == string.Empty) _canvas.userTypes = userType.Value;
                     else _canvas.userTypes += "," + userType.Value;
 
             _canvas.customUsers = string.Empty;
             foreach (ListItem customUser in lstCustomUsers.Items)
                 if (customUser.Selected)
-                    if (_canvas.customUsers == string.Empty) _canvas.customUsers = customUser.Value.ToString();
+                    if (_canvas.customUsers == string.Empty) _canvas.customUsers = customUser.Value;
                     else _canvas.customUsers += "," + customUser.Value;
 
 
@@ -617,7 +617,7 @@ public partial class controls_admin_canvas : System.Web.UI.UserControl
                     // Only the first matching row is loaded. It is kept in session so btnSave
                     // updates that record; when no row matches, nothing goes into session and the
                     // save acts as a create.
-                    foreach (object row in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oCanvas), "recId", id.ToString(), "", "pal_", false))
+                    foreach (object row in xData.GetTypedByCriteriaSpecific("recId", typeof(oCanvas), "recId", id.ToString(), "", "pal_", false))
                     {
                         canvas = (oCanvas)row;
                         BindParentCanvasPages();
@@ -820,7 +820,7 @@ public partial class controls_admin_canvas : System.Web.UI.UserControl
     static void CreateComposite(oCanvas canvas)
     {
         oComposite composite = new oComposite();
-        foreach (object row in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oComposite), "canvasId", canvas.recId.ToString(), "", "pal_", false))
+        foreach (object row in xData.GetTypedByCriteriaSpecific("recId", typeof(oComposite), "canvasId", canvas.recId.ToString(), "", "pal_", false))
             composite = (oComposite)row;
 
         composite.canvasId = canvas.recId;
@@ -873,7 +873,7 @@ public partial class controls_admin_canvas : System.Web.UI.UserControl
                 int id = int.Parse(((LinkButton)sender).CommandArgument);
                 if (id > 0)
                 {
-                    foreach (oCanvas canvas in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oCanvas), "recID", id.ToString(), "", "pal_", false))
+                    foreach (oCanvas canvas in xData.GetTypedByCriteriaSpecific("recId", typeof(oCanvas), "recID", id.ToString(), "", "pal_", false))
                     {
                         Session["parentId"] = canvas.parentId;
                         break;
@@ -939,31 +939,31 @@ public partial class controls_admin_canvas : System.Web.UI.UserControl
 
             if (_canvas.recId > 0)
             {
-                oFileExplorerConfig content = new oFileExplorerConfig();
+                oFileExplorerConfig fileExplorerConfig = new oFileExplorerConfig();
                 // Only the first config row for the canvas is used; with none, a new config object
                 // is filled and inserted.
-                foreach (object row in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oFileExplorerConfig), "canvasId", _canvas.recId.ToString(), "", "pal_", false))
+                foreach (object row in xData.GetTypedByCriteriaSpecific("recId", typeof(oFileExplorerConfig), "canvasId", _canvas.recId.ToString(), "", "pal_", false))
                 {
-                    content = (oFileExplorerConfig)row;
+                    fileExplorerConfig = (oFileExplorerConfig)row;
                     break;
                 }
 
-                content.canvasId = _canvas.recId;
-                content.roleView = int.Parse(ddExConfigViewRole.SelectedValue);
-                content.roleAdd = int.Parse(ddExConfigAddRole.SelectedValue);
-                content.roleDelete = int.Parse(ddExConfigDeleteRole.SelectedValue);
+                fileExplorerConfig.canvasId = _canvas.recId;
+                fileExplorerConfig.roleView = int.Parse(ddExConfigViewRole.SelectedValue);
+                fileExplorerConfig.roleAdd = int.Parse(ddExConfigAddRole.SelectedValue);
+                fileExplorerConfig.roleDelete = int.Parse(ddExConfigDeleteRole.SelectedValue);
                 // The size and paging values are parsed straight from text boxes; non-numeric
                 // input throws and goes to the error redirect.
-                content.maxFileSize = int.Parse(txtExConfigMaxFileSize.Text);
-                content.allowPaging = (bool)chkExConfigAllowPaging.Checked;
-                content.pageSize = int.Parse(txtExConfigPageSize.Text);
+                fileExplorerConfig.maxFileSize = int.Parse(txtExConfigMaxFileSize.Text);
+                fileExplorerConfig.allowPaging = chkExConfigAllowPaging.Checked;
+                fileExplorerConfig.pageSize = int.Parse(txtExConfigPageSize.Text);
 
-                if (content.recId > 0)
-                    isChildSaved = xData.UpdateTyped("recId", content.recId.ToString(), typeof(oFileExplorerConfig), content, "pal_", false);
+                if (fileExplorerConfig.recId > 0)
+                    isChildSaved = xData.UpdateTyped("recId", fileExplorerConfig.recId.ToString(), typeof(oFileExplorerConfig), fileExplorerConfig, "pal_", false);
                 else
                 {
-                    content.recId = xData.SaveTyped("recId", typeof(oFileExplorerConfig), content, "pal_", false);
-                    isChildSaved = (content.recId > 0 ? true : false);
+                    fileExplorerConfig.recId = xData.SaveTyped("recId", typeof(oFileExplorerConfig), fileExplorerConfig, "pal_", false);
+                    isChildSaved = fileExplorerConfig.recId > 0;
                 }
 
                 // The modal is closed only when the config row was really stored, so on failure it
@@ -1005,7 +1005,7 @@ public partial class controls_admin_canvas : System.Web.UI.UserControl
                 _canvas = (oCanvas)Session["canvas"];
                 if (_canvas.recId > 0)
                 {
-                    foreach (oFileExplorerConfig fileExplorerConfig in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oFileExplorerConfig), "canvasId", _canvas.recId.ToString(), "", "pal_", false))
+                    foreach (oFileExplorerConfig fileExplorerConfig in xData.GetTypedByCriteriaSpecific("recId", typeof(oFileExplorerConfig), "canvasId", _canvas.recId.ToString(), "", "pal_", false))
                     {
                         ddExConfigAddRole.SelectedValue = fileExplorerConfig.roleAdd.ToString();
                         ddExConfigViewRole.SelectedValue = fileExplorerConfig.roleView.ToString();
