@@ -39,7 +39,7 @@ public partial class controls_admin_content : System.Web.UI.UserControl
 
         try
         {
-            _templates = framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oTemplate), "templateTypeId", "2", "templateName", "pal_", false);
+            _templates = framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oTemplate), "templateTypeId", ((int)framework_business.pNums.TemplateType.ContentTemplate).ToString(), "templateName", "pal_", false);
 
             ddTemplates.DataSource = _templates;
 

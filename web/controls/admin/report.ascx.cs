@@ -99,7 +99,7 @@ public partial class controls_admin_report : UserControl
     private void PopulatePageFormValues(oReport _Report) {
         try {
             txtReportName.Value = _Report.name;
-            if (((oReport)_Report).recId > 0) {
+            if (_Report.recId > 0) {
                 txtReportName.Disabled = true;
             }
             else {
@@ -216,7 +216,7 @@ public partial class controls_admin_report : UserControl
                 foreach(oReportField field in fields)
                 {
                     if (ddSurface.Items.FindByValue(field.parentSurfaceId.ToString()) != null) {
-                        ddSurface.SelectedValue = ((oReportField)field).parentSurfaceId.ToString();
+                        ddSurface.SelectedValue = field.parentSurfaceId.ToString();
                     }
                     // This runs even when the stored parent id is missing from the list. In that
                     // case the previous selection, or "0", is used and the secondary list comes
@@ -315,10 +315,8 @@ public partial class controls_admin_report : UserControl
 
             _Field.reportFieldDisplay = txtFieldDisplay.Text;
             _Field.reportFieldName = txtFieldName.Value;
-            // Every field is saved with type 1. That value decides whether the SM branch below
-            // reads the source pickers, so surfaceId and surfaceFieldId stay 0 unless 1 equals
-            // ReportFieldType.SM.
-            _Field.reportFieldTypeId = 1;
+            // Every field is saved with type SM, so the branch below reads the source pickers.
+            _Field.reportFieldTypeId = pNums.ReportFieldType.SM.GetHashCode();
 
             int sequence = 0;
             // If the text is not a number, TryParse leaves the sequence at 0. A negative value is
@@ -633,7 +631,6 @@ public partial class controls_admin_report : UserControl
                                                 false
                                             ))
                 {
-                    oReport report = (oReport)obj;
                     // Fields are deleted before the report. If deleting the fields fails, the
                     // report row is kept.
                     if (xData.DeleteTyped(
@@ -910,7 +907,7 @@ public partial class controls_admin_report : UserControl
                     oReportField field = new oReportField();
 
                     // retrieve a single field
-                    foreach (object rpt in xData.GetTypedByCriteriaSpecific(
+                    foreach (object row in xData.GetTypedByCriteriaSpecific(
                                                 "recId", 
                                                 typeof(oReportField),
                                                 "recId",
@@ -920,7 +917,7 @@ public partial class controls_admin_report : UserControl
                                                 false
                                             ))
                     {
-                        field = (oReportField)rpt;
+                        field = (oReportField)row;
                         break;
                     }
 
