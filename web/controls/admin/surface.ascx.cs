@@ -174,7 +174,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
 
     private static void BuildControl(oSurface surface)
     {
-        foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", ((int)(pNums.Module.Surface)).ToString(), "", "pal_",false))
+        foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", ((int)pNums.Module.Surface).ToString(), "", "pal_",false))
         {
             // Each Surface module record drives template generation. Its control path is combined
             // with the output folder for generated surfaces.
@@ -210,8 +210,8 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             if (utils.verifySession("surface"))
             {
                 surface = (oSurface)Session["surface"];
-                // Type id 1 marks tab fields. These feed the tabs filter dropdown.
-                int fieldTypeId = 1;
+                // Tab fields feed the tabs filter dropdown.
+                int fieldTypeId = pNums.FieldType.Tab.GetHashCode();
 
                 //Populate the page form fields w/ the selectedRecord Field Data
                 DataTable dt = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "surfaceId" + "," + "surfaceFieldTypeId", surface.recId + "," + fieldTypeId, "sequence", "pal_", false);
@@ -421,21 +421,21 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             //set the fieldType to misc controls
             if (e.Item.ItemIndex != -1)
             {
-                Label l = (Label)e.Item.FindControl("lblFieldType");
+                Label lblFieldType = (Label)e.Item.FindControl("lblFieldType");
                 // lblFieldType arrives holding the numeric type id, which is replaced here with a
                 // readable name. A non-numeric value makes int.Parse throw and go to the error
                 // page.
-                pNums.FieldType fieldType = (pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), int.Parse(l.Text));
+                pNums.FieldType fieldType = (pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), int.Parse(lblFieldType.Text));
                 switch (fieldType)
                 {
                     case pNums.FieldType.SurfaceLink:
-                        l.Text = "Relational Field";
+                        lblFieldType.Text = "Relational Field";
                         break;
                     case pNums.FieldType.MediSwitchMsv:
-                        l.Text = "Mediswitch MSV";
+                        lblFieldType.Text = "Mediswitch MSV";
                         break;
                     default:
-                        l.Text = fieldType.ToString();
+                        lblFieldType.Text = fieldType.ToString();
                         break;
                 }
             }
@@ -653,7 +653,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 // The preview reads the surface from "surfaceApp", so it is copied there before
                 // loading.
                 Session["surfaceApp"] = surface;
-                var pnlPreview = (PlaceHolder)Page.Master.FindControl("plcPreview");
+                var plcPreview = (PlaceHolder)Page.Master.FindControl("plcPreview");
                 var upSurfacePreview = (UpdatePanel) Page.Master.FindControl("upPreview");
 
                 //check whether this has been designed
@@ -661,11 +661,11 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                     BuildControl(surface);
 
                 // now let's reload the ascx
-                pnlPreview.Controls.Clear();
+                plcPreview.Controls.Clear();
                 // The generated control must implement ISurfaceBase, otherwise this cast throws.
                 var ctl = (ISurfaceBase) LoadControl(surfacePath + surface.name + ".ascx");
                 ctl.SurfaceApp = surface;
-                pnlPreview.Controls.Add((Control) ctl);
+                plcPreview.Controls.Add((Control) ctl);
 
                 //now let's update the panel from the master page
                 upSurfacePreview.Update();
@@ -894,7 +894,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 bool found = false;
                 foreach (ListItem item in lstLinkedSurfaces.Items.GetSelectedItems())
                 {
-                    if (item.Value.ToString() == link.linkedSurfaceId.ToString())
+                    if (item.Value == link.linkedSurfaceId.ToString())
                         found = true;
                 }
                 //not found, delete it
@@ -908,7 +908,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 bool found = false;
                 // This queries per selected item to test whether the pair already exists. Any
                 // match sets found, so a pair is never inserted twice.
-                foreach(oSurfaceLink link in xData.GetTypedByCriteriaSpecific("recId", typeof (oSurfaceLink), "surfaceId,linkedSurfaceId", recId.ToString() + "," + item.Value.ToString(), "","pal_",false))
+                foreach(oSurfaceLink link in xData.GetTypedByCriteriaSpecific("recId", typeof (oSurfaceLink), "surfaceId,linkedSurfaceId", recId.ToString() + "," + item.Value, "","pal_",false))
                 {
                     found = true;
                 }
@@ -918,7 +918,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 {
                     oSurfaceLink surfaceLinked = new oSurfaceLink();
                     surfaceLinked.surfaceId = recId;
-                    surfaceLinked.linkedSurfaceId = Convert.ToInt32(item.Value.ToString());
+                    surfaceLinked.linkedSurfaceId = Convert.ToInt32(item.Value);
                     xData.SaveTyped("recId", typeof (oSurfaceLink), surfaceLinked, "pal_", false);
 
                 }
@@ -1203,14 +1203,14 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
 
                 // The loop matches on recId, so it runs at most once for this row. It restores the
                 // saved field choice and the selected values from the stored link.
-                foreach (oSurfaceLink fieldData in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLink), "recId", row["recId"].ToString(), "", "pal_", false))
+                foreach (oSurfaceLink link in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLink), "recId", row["recId"].ToString(), "", "pal_", false))
                 {
-                    if (ddlFilterField.Items.FindByValue(fieldData.filterField.ToString()) != null)
-                        ddlFilterField.SelectedValue = fieldData.filterField.ToString();
+                    if (ddlFilterField.Items.FindByValue(link.filterField.ToString()) != null)
+                        ddlFilterField.SelectedValue = link.filterField.ToString();
                     // If the saved filterField matches no field, categoryId stays 0 and the value
                     // list binds to category 0.
                     int categoryId = 0;
-                    foreach (oSurfaceField details in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId", fieldData.filterField.ToString(), "", "pal_", false))
+                    foreach (oSurfaceField details in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId", link.filterField.ToString(), "", "pal_", false))
                         categoryId = details.lookupCategory;
                     DataTable dtFieldValue = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceLookup), "categoryId" + "," + "isActive", categoryId.ToString() + "," + "1", "sequence", "pal_", false);
                     lstLinkesFilterValue.DataSource = dtFieldValue;
@@ -1221,7 +1221,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                     // Splitting on ',' and stripping the quotes maps each item back to a lookup
                     // display value, so a display value that itself contains a comma or quote will
                     // not be reselected.
-                    string[] values = fieldData.filterValue.Split(',');
+                    string[] values = link.filterValue.Split(',');
                     for (int i = 0; i < values.Length; i++)
                     {
                         string value = values[i];
@@ -1242,11 +1242,11 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
     {
         try
         {
-            DropDownList ddlvalue = sender as DropDownList;
+            DropDownList ddlFilterField = sender as DropDownList;
             // This assumes the dropdown sits directly inside a cell, with the cell inside the
             // GridViewRow. Wrapping it in another container in the template would break this cast.
-            GridViewRow row = (GridViewRow)ddlvalue.Parent.Parent;
-            string selectedValue = ddlvalue.SelectedValue;
+            GridViewRow row = (GridViewRow)ddlFilterField.Parent.Parent;
+            string selectedValue = ddlFilterField.SelectedValue;
             ListBox lstLinkesFilterValue = (ListBox)row.FindControl("lstLinkedFilterValue");
             int categoryId = 0;
             foreach (oSurfaceField details in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId", selectedValue, "", "pal_", false))
@@ -1280,7 +1280,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                     Label lblId = (Label)_row.FindControl("lblId");
                     DropDownList ddlLinkedFilterField = (DropDownList)_row.FindControl("ddlLinkedFilterField");
                     ListBox lstLinkesFilterValue = (ListBox)_row.FindControl("lstLinkedFilterValue");
-                    foreach (oSurfaceLink link in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLink), "recId", lblId.Text.ToString(), "", "pal_", false))
+                    foreach (oSurfaceLink link in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLink), "recId", lblId.Text, "", "pal_", false))
                     {
                         // Rows left at the "select..." placeholder (value "0") are skipped, so an
                         // existing filter on that link stays unchanged rather than being cleared.
@@ -1293,7 +1293,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                             link.filterValue = "";
                             foreach (ListItem item in lstLinkesFilterValue.Items.GetSelectedItems())
                                 if (item.Selected)
-                                    link.filterValue += "'" + item.Value.ToString() + "'" + ",";
+                                    link.filterValue += "'" + item.Value + "'" + ",";
                             // The length check keeps Substring from running on an empty string
                             // when no values are selected, which would throw.
                             if (link.filterValue.Length > 0)
