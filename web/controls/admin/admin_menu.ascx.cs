@@ -26,9 +26,9 @@ public class controls_admin_menu : System.Web.UI.UserControl
                 //Verify if the Session[user] keep alive is still there
                 if (utils.verifySession("user"))
                 {
-                    oUser __User = (oUser)Session["user"];
+                    oUser _User = (oUser)Session["user"];
 
-                    string[] aryModules = __User.modules.Split(char.Parse(","));
+                    string[] aryModules = _User.modules.Split(char.Parse(","));
                     string pallete = string.Empty;
 
                     switch (Page.AppRelativeVirtualPath.ToLower())
@@ -91,12 +91,12 @@ public class controls_admin_menu : System.Web.UI.UserControl
                     {
                         if (mod.path != string.Empty && mod.recId != (int)pNums.Module.Medical && !mod.path.Contains("Medical") && !mod.path.Contains("Sales"))
                         {
-                            if (__User.recId > 0)
+                            if (_User.recId > 0)
                             { //Normal validation will happen
-                                foreach (String aryMod in aryModules)
+                                foreach (String sMod in aryModules)
                                 {
                                     int iMod = 0;
-                                    Int32.TryParse(aryMod.Trim(), out iMod);
+                                    Int32.TryParse(sMod.Trim(), out iMod);
 
                                     if (iMod > 0)
                                     {
@@ -113,7 +113,7 @@ public class controls_admin_menu : System.Web.UI.UserControl
                             }
                             else
                             {//Give access to the super user
-                                if (__User.recId == -1)
+                                if (_User.recId == -1)
                                 {
                                     countModule++;
                                     if (countModule > 1)
@@ -141,12 +141,12 @@ public class controls_admin_menu : System.Web.UI.UserControl
                     {
                         if (mod.path != string.Empty && mod.recId != (int)pNums.Module.Medical && mod.path.Contains("Medical"))
                         {
-                            if (__User.recId > 0)
+                            if (_User.recId > 0)
                             { //Normal validation will happen
-                                foreach (String aryMod in aryModules)
+                                foreach (String sMod in aryModules)
                                 {
                                     int iMod = 0;
-                                    Int32.TryParse(aryMod.Trim(), out iMod);
+                                    Int32.TryParse(sMod.Trim(), out iMod);
 
                                     if (iMod > 0)
                                     {
@@ -163,7 +163,7 @@ public class controls_admin_menu : System.Web.UI.UserControl
                             }
                             else
                             {//Give access to the super user
-                                if (__User.recId == -1)
+                                if (_User.recId == -1)
                                 {
                                     countModule++;
                                     if (countModule > 1)
@@ -191,12 +191,12 @@ public class controls_admin_menu : System.Web.UI.UserControl
                     {
                         if (mod.path != string.Empty && mod.recId != (int)pNums.Module.Medical && mod.path.Contains("Sales"))
                         {
-                            if (__User.recId > 0)
+                            if (_User.recId > 0)
                             { //Normal validation will happen
-                                foreach (String aryMod in aryModules)
+                                foreach (String sMod in aryModules)
                                 {
                                     int iMod = 0;
-                                    Int32.TryParse(aryMod.Trim(), out iMod);
+                                    Int32.TryParse(sMod.Trim(), out iMod);
 
                                     if (iMod > 0)
                                     {
@@ -213,7 +213,7 @@ public class controls_admin_menu : System.Web.UI.UserControl
                             }
                             else
                             {//Give access to the super user
-                                if (__User.recId == -1)
+                                if (_User.recId == -1)
                                 {
                                     countModule++;
                                     if (countModule > 1)
@@ -235,7 +235,7 @@ public class controls_admin_menu : System.Web.UI.UserControl
                     sbModulesDisplay.Append("<a href=\"Admin_Support.aspx\"><span class=\"glyphicon glyphicon-alert\"></span> Support</a>");
                     sbModulesDisplay.Append("</li>");
 
-                    if (__User.isSetup)
+                    if (_User.isSetup)
                     {
                         if (pallete == "setup")
                             sbModulesDisplay.Append("<li class=\"active\">");

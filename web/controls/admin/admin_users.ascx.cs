@@ -267,7 +267,7 @@ public class controls_admin_users : System.Web.UI.UserControl
                         if (li.Selected)
                         {
                             if (_User.modules == string.Empty)
-                                _User.modules = li.Value.ToString();
+                                _User.modules = li.Value;
                             else
                                 _User.modules += "," + li.Value;
                         }

@@ -83,8 +83,8 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                 } //end if no is > 0
                 else
                 {
-                    pNums.Module eProduct = (pNums.Module)System.Enum.ToObject(typeof(pNums.Module), moduleId);
-                    switch (eProduct)
+                    pNums.Module eModule = (pNums.Module)System.Enum.ToObject(typeof(pNums.Module), moduleId);
+                    switch (eModule)
                     {
                         case pNums.Module.Product:
                             if (utils.verifySession("product"))
@@ -147,16 +147,16 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                             Session["task"] = _task;
                             lblEntityName.Text = "Task: " + _task.name;
                             break;
-                    } //end eproduct
+                    } //end eModule
 
-                    if (eProduct == pNums.Module.Tasks)
+                    if (eModule == pNums.Module.Tasks)
                     {
                         List<oDynamicParam> lstParams = new List<framework_library.oDynamicParam>();
 
-                        oDynamicParam parammI = new oDynamicParam();
-                        parammI.paramDisplayName = "moduleId";
-                        parammI.paramObject = moduleId;
-                        lstParams.Add(parammI);
+                        oDynamicParam paramModuleId = new oDynamicParam();
+                        paramModuleId.paramDisplayName = "moduleId";
+                        paramModuleId.paramObject = moduleId;
+                        lstParams.Add(paramModuleId);
 
                         oDynamicParam paramtaskId = new oDynamicParam();
                         paramtaskId.paramDisplayName = "taskId";
@@ -252,8 +252,8 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                 lblCurrentFile.Text = "none";
                 lnkPrviewDocument.Visible = false;
             }
-            pNums.Module eProduct = (pNums.Module)System.Enum.ToObject(typeof(pNums.Module), _Attachment.moduleId);
-            switch (eProduct)
+            pNums.Module eModule = (pNums.Module)System.Enum.ToObject(typeof(pNums.Module), _Attachment.moduleId);
+            switch (eModule)
             {
                 case pNums.Module.Product:
                     if (utils.verifySession("product"))
@@ -1188,10 +1188,10 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
 
                 StringBuilder sb = new StringBuilder();
 
-                string userURL = "";
+                string userName = "";
                 foreach (ovUserShared _user in xData.GetTypedByCriteriaSpecific("recId", typeof(ovUserShared), "recId", _Attachment.userIdSaved.ToString(), "", "pal_", false))
                 {
-                    userURL = _user.name;
+                    userName = _user.name;
                     break;
                 }
 
@@ -1201,9 +1201,9 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
 
 
                 string RenderItems = "";
-                string thumbnailText = "(" + userURL + " - " + utils.fixDate(_Attachment.dateSaved) + ")";
+                string thumbnailText = "(" + userName + " - " + utils.fixDate(_Attachment.dateSaved) + ")";
 
-                if (_Attachment.typeId == 2) //file
+                if (_Attachment.typeId == pNums.AttachmentType.File.GetHashCode())
                 {
                     fullPath = Server.MapPath("~/upload/" + _Attachment.folderName + "/file/" + _Attachment.fileName);
                     publicPath = _Attachment.sourcePath + "/upload/" + _Attachment.folderName + "/file/" + _Attachment.fileName;
